@@ -1,0 +1,398 @@
+using System;
+using Android.Net;
+using Android.Content;
+using Android.OS;
+using Android.Provider;
+using Java.IO;
+using Android.Database;
+
+namespace TelvaRio.Droid
+{
+    class FilePathUtility2
+    {
+        /// <summary>
+        /// Returns "" rather than null when nothing resolves. Each step runs only while ret is
+        /// still empty, so the first match wins: content query, then file path, then document id.
+        /// </summary>
+        public static string GetUriRealPath(Context ctx, Android.Net.Uri uri)
+        {
+            string ret = "";
+
+            if(ctx != null && uri != null)
+            {
+                if(string.IsNullOrEmpty(ret) && IsContentUri(uri))
+                {
+                    // For these providers the last path segment is returned as is, with no query
+                    // made.
+                    if(IsThriedPartyProvider(uri.Authority))
+                        ret = uri.LastPathSegment;
+                    else
+                        ret = GetImageRealPath(ctx.ContentResolver, uri, null);
+
+                    // Falls back to the raw encoded path, so any content uri with a path yields
+                    // something non-empty here.
+                    if(string.IsNullOrEmpty(ret) && !string.IsNullOrEmpty(uri.EncodedPath))
+                        ret = uri.EncodedPath;
+                }
+
+                if(string.IsNullOrEmpty(ret) && IsFileUri(uri))
+                    ret = uri.Path;
+
+                // A document uri is also a content uri, so this step is reached only if the
+                // content step above left ret empty.
+                if(string.IsNullOrEmpty(ret) && IsDocumentUri(ctx, uri))
+                {
+                    // This code will work for document uri.
+                    // More about document uri check this page https://developer.android.com/guide/topics/providers/document-provider.html
+                    // Uri document like this : content://com.android.providers.downloads.documents/document/12 , first path segment is "document".
+                    string documentId = DocumentsContract.GetDocumentId(uri);
+                    string uriAuthority = uri.Authority;
+                    if(IsMediaDoc(uriAuthority))
+                    {
+                        // A media document id is expected in the form "type:id"; any other shape
+                        // leaves ret empty.
+                        string[] splits = documentId.Split(':');
+                        if(splits.Length == 2)
+                        {
+                            string mediaType = splits[0];
+                            string realDocId = splits[1];
+
+                            // Images is the default, so any media type other than image, video or
+                            // audio is looked up among images.
+                            Android.Net.Uri externalUri = Android.Provider.MediaStore.Images.Media.ExternalContentUri;
+                            if("image".Equals(mediaType))
+                                externalUri = Android.Provider.MediaStore.Images.Media.ExternalContentUri;
+                            else if("video".Equals(mediaType))
+                                externalUri = Android.Provider.MediaStore.Video.Media.ExternalContentUri;
+                            else if("audio".Equals(mediaType))
+                                externalUri = Android.Provider.MediaStore.Audio.Media.ExternalContentUri;
+
+                            long mediaId;
+                            if(long.TryParse(realDocId, out mediaId))
+                            {
+                                // The id went through long.TryParse, so only a number is placed in
+                                // the clause. For example "image:42" gives "_id = 42".
+                                string whereClause = "_id = " + mediaId;
+
+                                ret = GetImageRealPath(ctx.ContentResolver, externalUri, whereClause);
+                            }
+                        }
+                    }
+                    else if(IsDownloadDoc(uriAuthority))
+                    {
+                        Android.Net.Uri externalUri = Android.Net.Uri.Parse("content://downloads/public_downloads");
+                        // long.Parse throws on a non-numeric download id, and this call is not
+                        // wrapped in a catch.
+                        Android.Net.Uri contentUri = Android.Content.ContentUris.WithAppendedId(externalUri, long.Parse(documentId));
+                        ret = GetImageRealPath(ctx.ContentResolver, contentUri, null);
+                    }
+                    else if(IsExternalStoreDoc(uriAuthority))
+                    {
+                        string[] splits = documentId.Split(':');
+                        if(splits.Length == 2)
+                        {
+                            string type = splits[0];
+                            string realDocId = splits[1];
+
+                            // Only the primary volume is mapped, for example "primary:Docs/a.pdf"
+                            // becomes the external storage directory plus "/Docs/a.pdf"; other
+                            // volumes stay empty.
+                            if("primary".Equals(type, StringComparison.OrdinalIgnoreCase))
+                                ret = Android.OS.Environment.ExternalStorageDirectory + "/" + realDocId;
+                        }
+                    }
+                }
+            }
+
+            return ret;
+        }
+
+        // Check whether this uri represent a document or not.
+        private static bool IsDocumentUri(Context ctx, Android.Net.Uri uri)
+        {
+            bool ret = false;
+            if(ctx != null && uri != null)
+                ret = DocumentsContract.IsDocumentUri(ctx, uri);
+            return ret;
+        }
+
+        // Check whether this uri is a content uri or not.
+        //  content uri like content://media/external/images/media/1302716
+        public static bool IsContentUri(Android.Net.Uri uri)
+        {
+            bool ret = false;
+            if(uri != null)
+            {
+                string uriSchema = uri.Scheme;
+                if("content".Equals(uriSchema, StringComparison.OrdinalIgnoreCase))
+                    ret = true;
+            }
+            return ret;
+        }
+
+        // Check whether this uri is a file uri or not.
+        //  file uri like file:///storage/41B7-12F1/DCIM/Camera/IMG_20180211_095139.jpg
+        private static bool IsFileUri(Android.Net.Uri uri)
+        {
+            bool ret = false;
+            if(uri != null)
+            {
+                string uriSchema = uri.Scheme;
+                if("file".Equals(uriSchema, StringComparison.OrdinalIgnoreCase))
+                    ret = true;
+            }
+            return ret;
+        }
+
+        // Check whether this document is provided by ExternalStorageProvider. 
+        private static bool IsExternalStoreDoc(string uriAuthority)
+        {
+            bool ret = ("com.android.externalstorage.documents".Equals(uriAuthority, StringComparison.OrdinalIgnoreCase));
+            return ret;
+        }
+
+        // Check whether this document is provided by DownloadsProvider. 
+        private static bool IsDownloadDoc(string uriAuthority)
+        {
+            bool ret = ("com.android.providers.downloads.documents".Equals(uriAuthority, StringComparison.OrdinalIgnoreCase));
+            return ret;
+        }
+
+        // Check whether this document is provided by MediaProvider. 
+        private static bool IsMediaDoc(string uriAuthority)
+        {
+            bool ret = ("com.android.providers.media.documents".Equals(uriAuthority, StringComparison.OrdinalIgnoreCase));
+            return ret;
+        }
+
+        private static bool IsThriedPartyProvider(string uriAuthority)
+        {
+            bool ret = false;
+
+            if("com.google.android.apps.photos.content".Equals(uriAuthority,
+                StringComparison.OrdinalIgnoreCase))
+            {
+                return true;
+            }
+
+            if("com.microsoft.skydrive.content.external".Equals(uriAuthority,
+                StringComparison.OrdinalIgnoreCase))
+            {
+                return true;
+            }
+
+            return ret;
+        }
+
+        /// <summary>
+        /// Swallows every query error and returns "", so a denied or failing provider looks the
+        /// same as no match.
+        /// </summary>
+        public static string GetImageRealPath(ContentResolver contentResolver, Android.Net.Uri uri, string whereClause)
+        {
+            string ret = "";
+
+            // Query the uri with condition.
+            ICursor cursor = null;
+            try
+            {
+                cursor = contentResolver.Query(uri, null, whereClause, null, null);
+                if(cursor != null)
+                {
+                    bool moveToFirst = cursor.MoveToFirst();
+                    if(moveToFirst)
+                    {
+                        // Get columns name by uri type.
+                        string columnName = "_display_name";
+
+                        // Compares the uri against the three media collection roots; every other
+                        // uri reads the display name column, which gives a name, not a path.
+                        if(uri == MediaStore.Images.Media.ExternalContentUri)
+                            columnName = "_data";
+                        else if(uri == MediaStore.Audio.Media.ExternalContentUri)
+                            columnName = "_data";
+                        else if(uri == MediaStore.Video.Media.ExternalContentUri)
+                            columnName = "_data";
+
+                        int imageColumnIndex = cursor.GetColumnIndex(columnName);
+                        // GetColumnIndex returns -1 when the column is missing, and that case
+                        // leaves the result empty.
+                        if(imageColumnIndex > -1)
+                            ret = cursor.GetString(imageColumnIndex);
+                    }
+                }
+            }
+            catch(Exception) { }
+            finally
+            {
+                if(cursor != null)
+                    cursor.Close();
+            }
+            return ret;
+        }
+    }
+
+    class FilePathUtility
+    {
+
+        /// <summary>
+        /// Looks for fileName in the given directory and then in each parent in turn, up to the
+        /// root; returns null if it is not found or the start is not a directory.
+        /// </summary>
+        private static string GetPath(File directory, string fileName)
+        {
+            if(directory.IsDirectory)
+            {
+                // recursive call 
+                File fil2 = new File(directory.Path + "/" + fileName);
+                if(fil2.IsFile)
+                {
+                    return fil2.Path;
+                }
+                else
+                {
+                    if(directory.ParentFile != null)
+                    {
+                        // Call to self method to Recursive to the downward of the Directory. 
+                        return GetPath(directory.ParentFile, fileName);
+                    }
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Returns null when nothing resolves. SDK level 19 is the first with DocumentsContract, so
+        /// older devices take only the scheme checks. Authority checks here are case-sensitive.
+        /// </summary>
+        public static string GetPath(Android.Net.Uri uri)
+        {
+            Android.Content.Context ctx = Android.App.Application.Context;
+            bool isKitKat = (int)Build.VERSION.SdkInt >= 19;
+            if(isKitKat && DocumentsContract.IsDocumentUri(ctx, uri))
+            {
+                // ExternalStorageProvider
+                if(IsExternalStorageDocument(uri))
+                {
+                    string docId = DocumentsContract.GetDocumentId(uri);
+                    String[] split = docId.Split(':');
+                    String type = split[0];
+                    // A document id with no ':' makes split[1] throw here.
+                    String fullPath = split[1];
+
+                    File fileExternalStorage = Android.OS.Environment.ExternalStorageDirectory;
+                    // For "primary" 
+                    if("primary".Equals(type, StringComparison.OrdinalIgnoreCase))
+                        return fileExternalStorage + "/" + fullPath;
+                    else
+                        return GetPath(fileExternalStorage.ParentFile, type + "/" + fullPath);
+                }
+                // DownloadsProvider
+                else if(IsDownloadsDocument(uri))
+                {
+                    string docId = DocumentsContract.GetDocumentId(uri);
+                    // Convert.ToInt64 throws on a non-numeric id, outside the helper's catch.
+                    Android.Net.Uri contentUri = ContentUris.WithAppendedId(Android.Net.Uri.Parse("content://downloads/public_downloads"), Convert.ToInt64(docId));
+                    return GetDataColumn(ctx, contentUri, null, null);
+                }
+                // MediaProvider
+                else if(IsMediaDocument(uri))
+                {
+                    string docId = DocumentsContract.GetDocumentId(uri);
+                    String[] split = docId.Split(':');
+                    String type = split[0];
+
+                    Android.Net.Uri contentUri = null;
+                    if("image".Equals(type))
+                    {
+                        contentUri = MediaStore.Images.Media.ExternalContentUri;
+                    }
+                    else if("video".Equals(type))
+                    {
+                        contentUri = MediaStore.Video.Media.ExternalContentUri;
+                    }
+                    else if("audio".Equals(type))
+                    {
+                        contentUri = MediaStore.Audio.Media.ExternalContentUri;
+                    }
+
+                    // The id is bound as a parameter rather than joined into the clause.
+                    String selection = "_id=?";
+                    String[] selectionArgs = new String[] { split[1] };
+
+                    // An unmatched media type leaves contentUri null, which goes to the query as
+                    // is.
+                    return GetDataColumn(ctx, contentUri, selection, selectionArgs);
+                }
+            }
+            else
+            {
+                // MediaStore (and general)
+                if("content".Equals(uri.Scheme, StringComparison.OrdinalIgnoreCase))
+                {
+                    if(IsGooglePhotosUri(uri))
+                        return uri.LastPathSegment;
+
+                    return GetDataColumn(ctx, uri, null, null);
+                }
+                // File
+                else if("file".Equals(uri.Scheme, StringComparison.OrdinalIgnoreCase))
+                {
+                    return uri.Path;
+                }
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// Reads the "_data" column of the first row. Returns "" when that value is null, and null
+        /// when there is no row or the query throws.
+        /// </summary>
+        private static string GetDataColumn(Android.Content.Context context, Android.Net.Uri uri, string selection, string[] selectionArgs)
+        {
+            Android.Database.ICursor cursor = null;
+            string[] projection = new string[] { "_data" };
+            try
+            {
+                cursor = context.ContentResolver.Query(uri, projection, selection, selectionArgs, null);
+                if(cursor != null && cursor.MoveToFirst())
+                {
+                    int column_index = cursor.GetColumnIndex("_data");
+                    string result = !cursor.IsNull(column_index) ? cursor.GetString(column_index) : "";
+                    return result;
+                }
+            }
+            catch(Exception) { }
+            finally
+            {
+                if(cursor != null)
+                    cursor.Close();
+            }
+            return null;
+        }
+
+        private static bool IsExternalStorageDocument(Android.Net.Uri uri)
+        {
+            return "com.android.externalstorage.documents".Equals(uri.Authority);
+        }
+
+        private static bool IsDownloadsDocument(Android.Net.Uri uri)
+        {
+            return "com.android.providers.downloads.documents".Equals(uri.Authority);
+        }
+
+        private static bool IsMediaDocument(Android.Net.Uri uri)
+        {
+            return "com.android.providers.media.documents".Equals(uri.Authority);
+        }
+
+        /**
+         * @return True if the URI is from Google Photos.
+         */
+        private static bool IsGooglePhotosUri(Android.Net.Uri uri)
+        {
+            return "com.google.android.apps.photos.content".Equals(uri.Authority);
+        }
+    } // end class FilePathUtility
+}
