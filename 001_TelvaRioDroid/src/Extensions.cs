@@ -464,7 +464,7 @@ namespace TelvaRio.Droid
         /// otherwise, including when no fragment has the type's tag. With onUIThread the check
         /// itself runs later, on the queue.
         /// </summary>
-        public static FragmentActivity IfFragAdded<T1>(this FragmentActivity act, Action<T1> actiontrue, Action actionfalse, bool onUIThread) where T1 : BaseFragment
+        public static FragmentActivity IfFragAdded<T1>(this FragmentActivity act, Action<T1> actiontrue, Action actionfalse, bool onUIThread = true) where T1 : BaseFragment
         {
             var action = new Action<T1>((f) =>
             {
@@ -498,7 +498,7 @@ namespace TelvaRio.Droid
         /// Does nothing when no fragment carries the type's tag. The IsAdded check is made when the
         /// action runs, so it reflects the state at that time even if queued.
         /// </summary>
-        public static FragmentActivity IfFragAdded<T1>(this FragmentActivity act, Action<T1> action, bool onUIThread) where T1 : BaseFragment
+        public static FragmentActivity IfFragAdded<T1>(this FragmentActivity act, Action<T1> action, bool onUIThread = true) where T1 : BaseFragment
         {
             var frag = act.SupportFragmentManager.FindFragmentByTag(typeof(T1).FullName);
             T1 binfrag = frag as T1;

@@ -26,6 +26,23 @@ namespace TelvaRio.Droid
             view.SetTypeface(tf, TypefaceStyle.Normal);
         }
 
+        /// <summary>
+        /// Gives the app's font to every text view of the tree that still has the default one, so
+        /// the icon font set on icon views stays.
+        /// </summary>
+        public static void ApplyFont(Context context, ViewGroup root)
+        {
+            var tf = Typeface.CreateFromAsset(context.Assets, AlrightSansFontPath);
+            for (var i = 0; i < root.ChildCount; i++)
+            {
+                var child = root.GetChildAt(i);
+                if (child is ViewGroup group)
+                    ApplyFont(context, group);
+                else if (child is TextView text && text.Typeface == Typeface.Default)
+                    text.SetTypeface(tf, TypefaceStyle.Normal);
+            }
+        }
+
         public static void ApplyFontMono(TextView view)
         {
             var tf = Typeface.Create(Typeface.Monospace, TypefaceStyle.Normal);

@@ -9,12 +9,10 @@ using Android.Support.V4.App;
 using Android.Views;
 using Android.Widget;
 using CommonServiceLocator;
-using TelvaRio.Adaptor.AutoFac;
-using TelvaRio.Drawing;
 using TelvaRio.Droid.BLL;
 using TelvaRio.Droid.Fragements;
 using ZXing.Mobile;
-using static TelvaRio.Droid.Fragements.Extensions.AnimateStyle;
+using static TelvaRio.Droid.Extensions.AnimateStyle;
 
 namespace TelvaRio.Droid.Activities
 {
@@ -214,7 +212,7 @@ namespace TelvaRio.Droid.Activities
 
 		private void LogoutFromPpc()
 		{
-			this.WorkWithFragments<LoginFragment, HeaderFragment, WebContentFragment>(null, (l, h, w) =>
+			this.WorkWithFragments<LoginFragment, HeaderFragment, WebContentFragment>((l, h, w) =>
 			{
 				if (scanner != null)
                 {
@@ -384,7 +382,7 @@ namespace TelvaRio.Droid.Activities
 			base.OnResume();
 			Hk.SetOperator(this);
 			this.IfFragAdded<WebContentFragment>(w => {
-				Hk.SyncProfile();
+				Hk.SyncProfile(true);
 				ShowWebContent();
 			}, () => Hk.OnResume());
 		}

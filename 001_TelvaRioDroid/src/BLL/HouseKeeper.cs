@@ -11,7 +11,6 @@ using Android.Graphics;
 using Android.Net;
 using Android.OS;
 using Android.Webkit;
-using Java.Interop;
 using TelvaRio.Droid.BLL;
 using TelvaRio.Adaptor.Exceptions;
 using TelvaRio.Adaptor.Extensions;

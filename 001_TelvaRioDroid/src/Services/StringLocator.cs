@@ -1,6 +1,5 @@
 using System;
 using Android.Content;
-using Android.Text;
 using TelvaRio.Adaptor.Interfaces;
 
 namespace TelvaRio.Droid.Services

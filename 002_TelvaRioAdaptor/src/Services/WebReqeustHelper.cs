@@ -62,7 +62,7 @@ namespace TelvaRio.Adaptor.Services
         /// </summary>
         private HttpContent PackagePostData(string postData)
         {
-            Logger.TraceDiagnostic("Sending data: {0}", string.IsNullOrEmpty(postData) ? string.Empty : postData);
+            Logger.TraceDiagnostic("Sending data: {0}", args: new object[] { string.IsNullOrEmpty(postData) ? string.Empty : postData });
             if (string.IsNullOrEmpty(postData))
             {
                 return null;
@@ -139,10 +139,10 @@ namespace TelvaRio.Adaptor.Services
                         // reference types.
                         if (ex.CancellationToken.IsCancellationRequested)
                         {
-                            Logger.TraceDiagnostic("Request to {0} was cancelled!", relativePath);
+                            Logger.TraceDiagnostic("Request to {0} was cancelled!", args: new object[] { relativePath });
                             return responseContent;
                         }
-                        Logger.TraceDiagnostic("Request to {0} timedout!", relativePath);
+                        Logger.TraceDiagnostic("Request to {0} timedout!", args: new object[] { relativePath });
                         throw new ExpectedRequestTimeOut();
                     }
                     catch (Exception ex)
@@ -181,10 +181,10 @@ namespace TelvaRio.Adaptor.Services
                 {
                     if (ex.CancellationToken.IsCancellationRequested)
                     {
-                        Logger.TraceDiagnostic("Request to {0} was cancelled!", relativePath);
+                        Logger.TraceDiagnostic("Request to {0} was cancelled!", args: new object[] { relativePath });
                         return responseContent;
                     }
-                    Logger.TraceDiagnostic("Request to {0} timedout!", relativePath);
+                    Logger.TraceDiagnostic("Request to {0} timedout!", args: new object[] { relativePath });
                     throw new ExpectedRequestTimeOut();
                 }
                 catch (Exception ex)
@@ -284,10 +284,10 @@ namespace TelvaRio.Adaptor.Services
                                 // completes normally. A timeout raises ExpectedRequestTimeOut.
                                 if (ex.CancellationToken.IsCancellationRequested)
                                 {
-                                    Logger.TraceDiagnostic("Request to {0} was cancelled!", endPointRelativePath);
+                                    Logger.TraceDiagnostic("Request to {0} was cancelled!", args: new object[] { endPointRelativePath });
                                     return null;
                                 }
-                                Logger.TraceDiagnostic("Request to {0} timedout!", endPointRelativePath);
+                                Logger.TraceDiagnostic("Request to {0} timedout!", args: new object[] { endPointRelativePath });
                                 throw new ExpectedRequestTimeOut();
                             }
                             catch (Exception ex)

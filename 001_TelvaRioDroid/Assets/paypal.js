@@ -1,0 +1,2 @@
+// The PayPal payment page: tell the app the page has loaded.
+location.href = 'app://completeLoadDelegate/paypal';

@@ -1,0 +1,31 @@
+// Stand-in for Autofac.Extras.CommonServiceLocator (not served by NuGet): a CommonServiceLocator
+// IServiceLocator that resolves from an Autofac container.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Autofac;
+using CommonServiceLocator;
+
+namespace Autofac.Extras.CommonServiceLocator
+{
+    public class AutofacServiceLocator : ServiceLocatorImplBase
+    {
+        private readonly IComponentContext _container;
+
+        public AutofacServiceLocator(IComponentContext container)
+        {
+            _container = container ?? throw new ArgumentNullException(nameof(container));
+        }
+
+        protected override object DoGetInstance(Type serviceType, string key)
+        {
+            return key == null ? _container.Resolve(serviceType) : _container.ResolveNamed(key, serviceType);
+        }
+
+        protected override IEnumerable<object> DoGetAllInstances(Type serviceType)
+        {
+            var enumerableType = typeof(IEnumerable<>).MakeGenericType(serviceType);
+            return ((IEnumerable<object>)_container.Resolve(enumerableType)).ToArray();
+        }
+    }
+}
