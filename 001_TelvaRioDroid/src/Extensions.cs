@@ -339,13 +339,13 @@ namespace TelvaRio.Droid
         /// <summary>
         /// Raises the remembered overlay-type fragments in this order, so the last one found ends
         /// on top; the header is always raised last. Each one runs at once on the calling thread,
-        /// and only if it is added.
+        /// and only if it is added; a fragment still being attached has no view yet and is passed.
         /// </summary>
         public static void CorrectLayers(this FragmentActivity act)
         {
             Action<Fragment> bringFront = (f) =>
             {
-                f.View.BringToFront();
+                f.View?.BringToFront();
             };
 
             act

@@ -165,7 +165,7 @@ namespace TelvaRio.Droid.BLL
                 targetUrl = new UriBuilder(MyUserProfile.EvritroServerEndpoint){ 
                     Path = "myprintcenter",
                     Query = "NoHeaderMode=1&cachebuster=" + DateTime.Now.Ticks.ToString()
-                }.ToString();
+                }.Uri.ToString();
             }
             else if (IsPpcWeb(targetUrl) && !targetUrl.Contains("NoHeaderMode") && !targetUrl.Contains(".asp"))
             {

@@ -1,6 +1,7 @@
 #region
 
 using System;
+using System.Collections.Generic;
 using Android.Widget;
 using TelvaRio.Droid.BLL;
 
@@ -18,6 +19,7 @@ namespace TelvaRio.Droid.Fragements
         private TextView _mbutton2;
         private TextView _mMessage;
         private TextView _mTitle;
+        private readonly Dictionary<TextView, EventHandler> _clickHandlers = new Dictionary<TextView, EventHandler>();
         
         public MessageDialogFragment() : base(Resource.Layout.FragmentMessageDialog)
         {
@@ -46,25 +48,24 @@ namespace TelvaRio.Droid.Fragements
 
         private void SetupButton(TextView button, MessageButton buttonInfo)
         {
+            // The handler of the dialog shown before goes, so a button runs only the action of the
+            // dialog on screen; every button hides the dialog before running its own action.
+            if (_clickHandlers.TryGetValue(button, out var previous))
+            {
+                button.Click -= previous;
+                _clickHandlers.Remove(button);
+            }
             if (buttonInfo != null)
             {
                 button.Visibility = Android.Views.ViewStates.Visible;
                 button.Text = buttonInfo.Title;
-                if (buttonInfo.Action != null)
+                EventHandler handler = (sender, args) =>
                 {
-                    // Handlers are added, never removed, so each Show call adds one more handler
-                    // to the same button; every button hides the dialog before running its own
-                    // action.
-                    button.Click += (sender, args) =>
-                    {
-                        Hk.HideMessageDialog();
-                        buttonInfo.Action();
-                    };
-                }
-                else
-                {
-                    button.Click += (sender, args) => { Hk.HideMessageDialog(); };
-                }
+                    Hk.HideMessageDialog();
+                    buttonInfo.Action?.Invoke();
+                };
+                button.Click += handler;
+                _clickHandlers[button] = handler;
             }
             else
             {

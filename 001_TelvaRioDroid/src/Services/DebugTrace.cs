@@ -9,8 +9,6 @@ namespace TelvaRio.Droid.Services
 	{
 		public void Trace (TraceLevel level, string tag, Func<string> message)
 		{
-			// The message delegate is invoked every time, even though LogMessage discards the
-			// result.
 			this.LogMessage (tag + ":" + level.ToString () + ":" + message());
 		}
 
@@ -37,6 +35,7 @@ namespace TelvaRio.Droid.Services
 
 		private void LogMessage (string message)
 		{
+			Android.Util.Log.Debug ("TelvaRio", message);
 		}
 	}
 }

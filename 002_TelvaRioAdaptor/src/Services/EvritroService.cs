@@ -316,7 +316,6 @@ namespace TelvaRio.Adaptor.Services
 
             // The cookies the helper collected during this login become the stored session tokens.
             _userProfileMnaManager.AuthenticationTokens = _webHelper.Cookies;
-            _userProfileMnaManager.User = user;
 
             // When the server sends no user URI, it is taken from the URI cookie, URL-decoded; a
             // missing cookie leaves it null.
@@ -324,11 +323,11 @@ namespace TelvaRio.Adaptor.Services
             {
                 var firstOrDefault = _userProfileMnaManager.AuthenticationTokens.Cast<Cookie>()
                     .FirstOrDefault(c => c.Name == EvritroApiUserUriCookie);
-                // The user was already saved above, so this change reaches the store only if User
-                // is saved again.
                 user.UserUri = WebUtility.UrlDecode(firstOrDefault?.Value);
 
             }
+            // Stored once its URI is known, so a restored session still knows where to upload.
+            _userProfileMnaManager.User = user;
 
             return true;
         }
@@ -459,8 +458,8 @@ namespace TelvaRio.Adaptor.Services
                     _userProfileMnaManager.QRCodeReleaseEnabled
                         = ((qrEnabled == "allow") || (qrEnabled == "yes") || (qrEnabled == "true"));
 
-                    // The finishing options are parsed into this object but never stored, so
-                    // DefaultFinishingOptionsForUpload is not changed here.
+                    // The server's finishing options, over the defaults where it sends none, become
+                    // the options every upload is sent with.
                     PrintJobFinishingOptions defaultFinishingOption = new PrintJobFinishingOptions();
 
                     var defaultFinishingOptionJson = json[EvritroSettingsRoot]["FinishingOptions"] as JObject;
@@ -474,6 +473,7 @@ namespace TelvaRio.Adaptor.Services
                         defaultFinishingOption.Copies = int.Parse(defaultFinishingOptionJson["Copies"].ToObject<string>());
                         defaultFinishingOption.DefaultPageSize = defaultFinishingOptionJson["DefaultPageSize"].ToObject<string>();
                     }
+                    _userProfileMnaManager.DefaultFinishingOptionsForUpload = defaultFinishingOption;
                 }
             }
             catch (Exception ex)
