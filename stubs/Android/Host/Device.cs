@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
@@ -238,7 +239,7 @@ namespace Android.Host
                 lock (_webViews)
                 {
                     _webViews.RemoveAll(v => v.IsDestroyed);
-                    return _webViews.LastOrDefault(v => v.IsShown);
+                    return _webViews.LastOrDefault(v => v.Parent != null && v.IsShown);
                 }
             }
         }
@@ -419,7 +420,7 @@ namespace Android.Host
             {
                 case WebView web:
                     text.Append(indent).Append($"web: {web.Url} [{web.StatusCode}] \"{web.Title}\"\n");
-                    if (web.Scripts.Count > 0) text.Append(indent).Append("script: ").Append(web.Scripts[^1]).Append('\n');
+                    if (web.Scripts.Count > 0) text.Append(indent).Append("script: ").Append(Regex.Replace(web.Scripts[^1], @"\s+", " ")).Append('\n');
                     break;
                 case TextView textView when name != null:
                     text.Append(indent).Append($"{name}: \"{textView.Text?.TrimEnd('\n')}\"\n");
