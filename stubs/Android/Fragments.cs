@@ -19,8 +19,6 @@ namespace Android.Support.V4.App
 
         public bool IsHidden { get; internal set; }
 
-        public bool IsResumed { get; internal set; }
-
         public string Tag { get; internal set; }
 
         public View View { get; internal set; }
@@ -68,13 +66,11 @@ namespace Android.Support.V4.App
         protected override void OnResume()
         {
             base.OnResume();
-            foreach (var fragment in SupportFragmentManager.Added) fragment.IsResumed = true;
             foreach (var fragment in SupportFragmentManager.Added) fragment.OnResume();
         }
 
         protected override void OnPause()
         {
-            foreach (var fragment in SupportFragmentManager.Added) fragment.IsResumed = false;
             foreach (var fragment in SupportFragmentManager.Added) fragment.OnPause();
             base.OnPause();
         }
@@ -134,11 +130,7 @@ namespace Android.Support.V4.App
             var container = _activity.FindViewById<ViewGroup>(containerViewId);
             fragment.View = fragment.OnCreateView(new LayoutInflater(_activity), container, null);
             if (fragment.View != null) container.AddView(fragment.View);
-            if (_activity.IsResumed)
-            {
-                fragment.IsResumed = true;
-                fragment.OnResume();
-            }
+            if (_activity.IsResumed) fragment.OnResume();
         }
 
         internal void SetHidden(Fragment fragment, bool hidden)

@@ -202,7 +202,6 @@ namespace Android.Views
         public class LayoutParams
         {
             public const int MatchParent = -1;
-            public const int WrapContent = -2;
 
             public LayoutParams(int width, int height)
             {
@@ -283,7 +282,6 @@ namespace Android.Views
             if (view is Widget.TextView text)
             {
                 text.Text = ResourceTable.Text((string)element.Attribute(XName.Get("text", AndroidNs)));
-                text.Hint = ResourceTable.Text((string)element.Attribute(XName.Get("hint", AndroidNs)));
             }
             if (view is ViewGroup group)
             {
@@ -360,8 +358,6 @@ namespace Android.Widget
 
         public string Text { get; set; } = "";
 
-        public string Hint { get; set; } = "";
-
         public Typeface Typeface { get; private set; } = Typeface.Default;
 
         public float TextSize { get; private set; }
@@ -380,13 +376,6 @@ namespace Android.Widget
         {
             ImeActionLabel = label;
             ImeActionId = actionId;
-        }
-
-        public bool OnEditorAction(ImeAction actionId)
-        {
-            var args = new EditorActionEventArgs(false, actionId);
-            EditorAction?.Invoke(this, args);
-            return args.Handled;
         }
 
         public class EditorActionEventArgs : EventArgs
