@@ -1,6 +1,7 @@
 // Stand-in for Mono.Android's Android.Webkit: a web view that fetches pages over HTTP with the cookie
-// manager's cookies and its user agent, tells its WebViewClient as Android does, and runs the
-// javascript: urls it is given with Jint (window.location navigates, as in a browser).
+// manager's cookies and its user agent, tells its WebViewClient as Android does, and runs the page's
+// inline scripts and then the javascript: urls it is given in one Jint engine for the page (no DOM;
+// window.location navigates, as in a browser).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -184,6 +185,7 @@ namespace Android.Webkit
         private static readonly HttpClient Http = new HttpClient(new HttpClientHandler { UseCookies = false });
         private WebViewClient _client;
         private CancellationTokenSource _loading = new CancellationTokenSource();
+        private Jint.Engine _page;
         private bool _destroyed;
 
         public WebView(Context context) : base(context)
@@ -237,6 +239,7 @@ namespace Android.Webkit
             Device.Current.Background(async () =>
             {
                 string failure = null;
+                var pageScripts = new List<string>();
                 var error = ClientError.Unknown;
                 try
                 {
@@ -252,6 +255,7 @@ namespace Android.Webkit
                     var title = Regex.Match(html, "<title>(.*?)</title>", RegexOptions.Singleline | RegexOptions.IgnoreCase);
                     Title = title.Success ? WebUtility.HtmlDecode(title.Groups[1].Value.Trim()) : null;
                     StatusCode = (int)response.StatusCode;
+                    pageScripts.AddRange(Regex.Matches(html, @"<script(?![^>]*\bsrc=)[^>]*>(.*?)</script>", RegexOptions.Singleline | RegexOptions.IgnoreCase).Select(m => m.Groups[1].Value));
                 }
                 catch (OperationCanceledException) when (token.IsCancellationRequested)
                 {
@@ -266,6 +270,8 @@ namespace Android.Webkit
                 {
                     if (_destroyed || token.IsCancellationRequested) return;
                     if (failure != null) _client?.OnReceivedError(this, error, failure, url);
+                    _page = null;
+                    foreach (var script in pageScripts) RunScript(script);
                     _client?.OnPageFinished(this, url);
                 });
             });
@@ -281,13 +287,14 @@ namespace Android.Webkit
         private void RunScript(string script)
         {
             if (_destroyed) return;
-            var location = new PageLocation(this);
+            if (_page == null)
+            {
+                var location = new PageLocation(this);
+                _page = new Jint.Engine().SetValue("location", location).SetValue("window", new { location });
+            }
             try
             {
-                new Jint.Engine()
-                    .SetValue("location", location)
-                    .SetValue("window", new { location })
-                    .Execute(script);
+                _page.Execute(script);
             }
             catch (Exception ex)
             {

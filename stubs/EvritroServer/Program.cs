@@ -1,6 +1,7 @@
 // Stand-in for the print-center server (the "Evritro" HTTP API) that the app talks to: a small working
 // server whose answers are computed from its settings (evritro.json beside it, or --config FILE, and
 // any setting on the command line, e.g. --UploadLimit 1000) and its state (sessions, the jobs folder).
+// Its print center page releases the user's waiting jobs at a QR code that the app hands the page.
 // Start it on a loopback address, e.g. --urls http://127.0.0.10:80: the app's domain check wants a
 // dotted host name and uses plain http only on port 80.
 using System;
@@ -50,10 +51,24 @@ app.MapGet("/myprintcenter", (HttpContext context) =>
     else
     {
         var jobs = JobsOf(user);
-        title = $"Print Center - {user.DisplayName} ({jobs.Length} jobs)";
+        var code = context.Request.Query["ReleaseCode"].ToString();
+        var released = "";
+        if (code.Length > 0)
+        {
+            // Releasing at a printer's code: the waiting jobs and their metadata move to released/CODE.
+            var folder = Path.Combine(jobsRoot, user.Name);
+            var target = Directory.CreateDirectory(Path.Combine(folder, "released", code)).FullName;
+            foreach (var file in Directory.GetFiles(folder)) File.Move(file, Path.Combine(target, Path.GetFileName(file)));
+            released = $", {jobs.Length} released at {code}";
+            jobs = JobsOf(user);
+        }
+        title = $"Print Center - {user.DisplayName} ({jobs.Length} jobs{released})";
         body = "<ul>" + string.Concat(jobs.Select(j => "<li>" + WebUtility.HtmlEncode(j) + "</li>")) + "</ul>";
     }
-    return Results.Content($"<!DOCTYPE html><html><head><title>{WebUtility.HtmlEncode(title)}</title></head><body>{body}</body></html>", "text/html");
+    // The page's own script: the app hands it a scanned QR code, and the page asks its server to release there.
+    var script = "<script>var app = { collections: { global: { set: function (name, value) { if (name == 'RequestQRcode') " +
+        $"location.href = '{context.Request.Scheme}://{context.Request.Host}/myprintcenter?ReleaseCode=' + encodeURIComponent(value); }} }} }} }};</script>";
+    return Results.Content($"<!DOCTYPE html><html><head><title>{WebUtility.HtmlEncode(title)}</title>{script}</head><body>{body}</body></html>", "text/html");
 });
 
 app.MapGet("/EvritroAPI/logon", (HttpContext context) =>

@@ -92,10 +92,12 @@ namespace TelvaRio.Tests
         public void AQrCodeReleasesItsJobsInThePage()
         {
             using var server = NewServer();
-            var screens = Phone.Run(_data, Phone.SignIn(server.Host).Concat(new[] { "tap Qr", "allow", "scan https://print.example.org/release#code=XYZ" }).ToArray());
-            Assert.Contains("Qr: (button)", screens[6]);
-            Assert.Contains("* camera opened: Scan QR code to release jobs", screens[8]);
-            Assert.Contains("script: javascript:(function(){app.collections.global.set('RequestQRcode', 'XYZ')})()", screens[9]);
+            var screens = Phone.Run(_data, Phone.SignIn(server.Host).Concat(new[] { "share " + NewFile("notes.txt", 300), "tap Qr", "allow", "scan https://print.example.org/release#code=XYZ" }).ToArray());
+            Assert.Contains("Qr: (button)", screens[7]);
+            Assert.Contains("* camera opened: Scan QR code to release jobs", screens[9]);
+            Assert.Empty(server.Jobs("alice"));
+            Assert.EndsWith("-notes.txt", Assert.Single(Directory.GetFiles(Path.Combine(server.JobsFolder, "alice", "released", "XYZ"), "*.txt")));
+            Assert.Contains("\"Print Center - Alice Liddell (0 jobs, 1 released at XYZ)\"", screens[10]);
         }
 
         [Fact]
