@@ -414,14 +414,16 @@ namespace TelvaRio.Droid
 
         #region Run On UI thread
         /// <summary>
-        /// A FIFO of pending work, guarded by tasklocker when items are added.
+        /// A FIFO of pending work, guarded by tasklocker; taskRunning is set while one of its tasks
+        /// runs.
         /// </summary>
         private static readonly List<Task> UITasks = new List<Task>();
         private static readonly object tasklocker = new object();
+        private static bool taskRunning;
 
         /// <summary>
         /// Each action is wrapped in a task that posts it to the main thread and then starts the
-        /// next queued task.
+        /// next queued task, so the actions reach the main thread in the order of the calls.
         /// </summary>
         public static void MyRunOnUiThread(this FragmentActivity act, System.Action action)
         {
@@ -433,7 +435,9 @@ namespace TelvaRio.Droid
 
                 UITasks.Add(t);
 
-                DoNextTask();
+                // A running task starts this one when it ends.
+                if(!taskRunning)
+                    DoNextTask();
             }
         }
 
@@ -442,16 +446,21 @@ namespace TelvaRio.Droid
         /// </summary>
         private static void DoNextTask()
         {
-            if(UITasks.Count <= 0)
-                return;
-
-            var current = UITasks[0];
-
-            if(current != null)
+            lock(tasklocker)
             {
-                UITasks.RemoveAt(0);
-                current.ContinueWith((t) => DoNextTask());
-                current.Start();
+                taskRunning = false;
+                if(UITasks.Count <= 0)
+                    return;
+
+                var current = UITasks[0];
+
+                if(current != null)
+                {
+                    UITasks.RemoveAt(0);
+                    taskRunning = true;
+                    current.ContinueWith((t) => DoNextTask());
+                    current.Start();
+                }
             }
         }
         #endregion

@@ -12,7 +12,7 @@ namespace TelvaRio.Droid
     {
         /// <summary>
         /// Returns "" rather than null when nothing resolves. Each step runs only while ret is
-        /// still empty, so the first match wins: content query, then file path, then document id.
+        /// still empty, so the first match wins: file path, then document id, then content query.
         /// </summary>
         public static string GetUriRealPath(Context ctx, Android.Net.Uri uri)
         {
@@ -20,26 +20,11 @@ namespace TelvaRio.Droid
 
             if(ctx != null && uri != null)
             {
-                if(string.IsNullOrEmpty(ret) && IsContentUri(uri))
-                {
-                    // For these providers the last path segment is returned as is, with no query
-                    // made.
-                    if(IsThriedPartyProvider(uri.Authority))
-                        ret = uri.LastPathSegment;
-                    else
-                        ret = GetImageRealPath(ctx.ContentResolver, uri, null);
-
-                    // Falls back to the raw encoded path, so any content uri with a path yields
-                    // something non-empty here.
-                    if(string.IsNullOrEmpty(ret) && !string.IsNullOrEmpty(uri.EncodedPath))
-                        ret = uri.EncodedPath;
-                }
-
                 if(string.IsNullOrEmpty(ret) && IsFileUri(uri))
                     ret = uri.Path;
 
-                // A document uri is also a content uri, so this step is reached only if the
-                // content step above left ret empty.
+                // A document uri is also a content uri, so this step runs before the content step,
+                // which then only fills what it left empty.
                 if(string.IsNullOrEmpty(ret) && IsDocumentUri(ctx, uri))
                 {
                     // This code will work for document uri.
@@ -81,10 +66,11 @@ namespace TelvaRio.Droid
                     else if(IsDownloadDoc(uriAuthority))
                     {
                         Android.Net.Uri externalUri = Android.Net.Uri.Parse("content://downloads/public_downloads");
-                        // long.Parse throws on a non-numeric download id, and this call is not
-                        // wrapped in a catch.
-                        Android.Net.Uri contentUri = Android.Content.ContentUris.WithAppendedId(externalUri, long.Parse(documentId));
-                        ret = GetImageRealPath(ctx.ContentResolver, contentUri, null);
+                        // Only a numeric download id is looked up; any other id is left to the
+                        // content step.
+                        long downloadId;
+                        if(long.TryParse(documentId, out downloadId))
+                            ret = GetImageRealPath(ctx.ContentResolver, Android.Content.ContentUris.WithAppendedId(externalUri, downloadId), null);
                     }
                     else if(IsExternalStoreDoc(uriAuthority))
                     {
@@ -101,6 +87,21 @@ namespace TelvaRio.Droid
                                 ret = Android.OS.Environment.ExternalStorageDirectory + "/" + realDocId;
                         }
                     }
+                }
+
+                if(string.IsNullOrEmpty(ret) && IsContentUri(uri))
+                {
+                    // For these providers the last path segment is returned as is, with no query
+                    // made.
+                    if(IsThriedPartyProvider(uri.Authority))
+                        ret = uri.LastPathSegment;
+                    else
+                        ret = GetImageRealPath(ctx.ContentResolver, uri, null);
+
+                    // Falls back to the raw encoded path, so any content uri with a path yields
+                    // something non-empty here.
+                    if(string.IsNullOrEmpty(ret) && !string.IsNullOrEmpty(uri.EncodedPath))
+                        ret = uri.EncodedPath;
                 }
             }
 
@@ -205,13 +206,14 @@ namespace TelvaRio.Droid
                         // Get columns name by uri type.
                         string columnName = "_display_name";
 
-                        // Compares the uri against the three media collection roots; every other
-                        // uri reads the display name column, which gives a name, not a path.
-                        if(uri == MediaStore.Images.Media.ExternalContentUri)
+                        // A uri in one of the three media collections, the root or an item of it,
+                        // reads the path column; every other uri reads the display name column,
+                        // which gives a name, not a path.
+                        if(uri.ToString().StartsWith(MediaStore.Images.Media.ExternalContentUri.ToString()))
                             columnName = "_data";
-                        else if(uri == MediaStore.Audio.Media.ExternalContentUri)
+                        else if(uri.ToString().StartsWith(MediaStore.Audio.Media.ExternalContentUri.ToString()))
                             columnName = "_data";
-                        else if(uri == MediaStore.Video.Media.ExternalContentUri)
+                        else if(uri.ToString().StartsWith(MediaStore.Video.Media.ExternalContentUri.ToString()))
                             columnName = "_data";
 
                         int imageColumnIndex = cursor.GetColumnIndex(columnName);
@@ -291,8 +293,11 @@ namespace TelvaRio.Droid
                 else if(IsDownloadsDocument(uri))
                 {
                     string docId = DocumentsContract.GetDocumentId(uri);
-                    // Convert.ToInt64 throws on a non-numeric id, outside the helper's catch.
-                    Android.Net.Uri contentUri = ContentUris.WithAppendedId(Android.Net.Uri.Parse("content://downloads/public_downloads"), Convert.ToInt64(docId));
+                    // A non-numeric id, as newer versions give, resolves to nothing.
+                    long downloadId;
+                    if(!long.TryParse(docId, out downloadId))
+                        return null;
+                    Android.Net.Uri contentUri = ContentUris.WithAppendedId(Android.Net.Uri.Parse("content://downloads/public_downloads"), downloadId);
                     return GetDataColumn(ctx, contentUri, null, null);
                 }
                 // MediaProvider

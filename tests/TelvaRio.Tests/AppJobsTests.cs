@@ -71,10 +71,20 @@ namespace TelvaRio.Tests
         public void AFilePickedAfterThePageAsksIsPrinted()
         {
             using var server = NewServer();
-            var screens = Phone.Run(_data, Phone.SignIn(server.Host).Concat(new[] { "web app://fileUploadDelegate", "allow", "pick " + NewFile("slides.pdf", 500) }).ToArray());
+            var screens = Phone.Run(_data, Phone.SignIn(server.Host).Concat(new[]
+            {
+                "web app://fileUploadDelegate", "deny", "pick " + NewFile("notes.txt", 300),
+                "web app://fileUploadDelegate", "allow", "pick " + NewFile("slides.pdf", 500)
+            }).ToArray());
             Assert.Contains("* permission asked: android.permission.CAMERA", screens[7]);
+            // Without the camera the chooser still opens, for the files alone.
             Assert.Contains("* chooser opened: Select a file to print", screens[8]);
-            Assert.EndsWith("-slides.pdf", Assert.Single(server.Jobs("alice")));
+            Assert.Contains("* permission asked: android.permission.CAMERA", screens[10]);
+            Assert.Contains("* chooser opened: Select a file to print", screens[11]);
+            var jobs = server.Jobs("alice").Select(Path.GetFileName).OrderBy(j => j).ToArray();
+            Assert.Equal(2, jobs.Length);
+            Assert.EndsWith("-notes.txt", jobs[0]);
+            Assert.EndsWith("-slides.pdf", jobs[1]);
         }
 
         [Fact]
@@ -92,12 +102,18 @@ namespace TelvaRio.Tests
         public void AQrCodeReleasesItsJobsInThePage()
         {
             using var server = NewServer();
-            var screens = Phone.Run(_data, Phone.SignIn(server.Host).Concat(new[] { "share " + NewFile("notes.txt", 300), "tap Qr", "allow", "scan https://print.example.org/release#code=XYZ" }).ToArray());
+            var screens = Phone.Run(_data, Phone.SignIn(server.Host).Concat(new[]
+            {
+                "share " + NewFile("notes.txt", 300), "tap Qr", "deny", "tap Qr", "allow", "scan https://print.example.org/release#code=XYZ"
+            }).ToArray());
             Assert.Contains("Qr: (button)", screens[7]);
-            Assert.Contains("* camera opened: Scan QR code to release jobs", screens[9]);
+            // A refusal once is asked again at the next tap.
+            Assert.Contains("* permission asked: android.permission.CAMERA", screens[10]);
+            Assert.DoesNotContain("[MessageDialogFragment]", screens[10]);
+            Assert.Contains("* camera opened: Scan QR code to release jobs", screens[11]);
             Assert.Empty(server.Jobs("alice"));
             Assert.EndsWith("-notes.txt", Assert.Single(Directory.GetFiles(Path.Combine(server.JobsFolder, "alice", "released", "XYZ"), "*.txt")));
-            Assert.Contains("\"Print Center - Alice Liddell (0 jobs, 1 released at XYZ)\"", screens[10]);
+            Assert.Contains("\"Print Center - Alice Liddell (0 jobs, 1 released at XYZ)\"", screens[12]);
         }
 
         [Fact]

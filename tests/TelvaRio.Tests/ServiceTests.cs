@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.Support.V4.App;
@@ -61,6 +64,19 @@ namespace TelvaRio.Tests
             await Assert.ThrowsAsync<ExpectedHostPortOutSideRange>(() => _service.ValidateDomain("print.example.org", 0, "/myprintcenter"));
             await Assert.ThrowsAsync<ExpectedInvalidateDomainName>(() => _service.ValidateDomain("printserver", 80, "/myprintcenter"));
             await Assert.ThrowsAsync<ExpectedCanNotReachHost>(() => _service.ValidateDomain("127.0.0.99", 80, "/myprintcenter"));
+            // A host that takes the connection and never answers times out, and the known server stays.
+            Assert.True(await _service.ValidateDomain(_servers.Standard.Host, 80, "/myprintcenter"));
+            var silent = new TcpListener(IPAddress.Parse("127.0.0.98"), 80);
+            silent.Start();
+            try
+            {
+                await Assert.ThrowsAsync<ExpectedRequestTimeOut>(() => _service.ValidateDomain("127.0.0.98", 80, "/myprintcenter"));
+                Assert.Equal(new Uri("http://127.0.0.10/"), _profile.EvritroServerEndpoint);
+            }
+            finally
+            {
+                silent.Stop();
+            }
         }
 
         [Fact]
@@ -81,6 +97,9 @@ namespace TelvaRio.Tests
             Assert.Equal("Alice Liddell", stored.DisplayName);
             Assert.Equal("alice", stored.UserUri);
             Assert.Equal("Allow", stored.Privileges.Printing.WebUpload);
+            _service.Logoff();
+            Assert.Null(_profile.User);
+            Assert.Null(_profile.AuthenticationTokens);
         }
 
         [Fact]
@@ -137,6 +156,18 @@ namespace TelvaRio.Tests
             await Assert.ThrowsAsync<ExpectedAuthdicationNeeded>(() => Upload("note.txt", 5));
             await SignIn(_servers.Old);
             await Assert.ThrowsAsync<ExpectedFileSizeTooLarge>(() => Upload("note.txt", 20));
+            // A status the service does not name, and a server that is gone, are failures too.
+            await Assert.ThrowsAsync<ExpectedFileUploadIssue>(() => _service.UploadDocument(new byte[5], "note.txt",
+                new PrintJobUploadFinishingOptions { FinishingOptions = new PrintJobFinishingOptions() }, (sent, total) => { }, CancellationToken.None, "/EvritroAPI/alice/jobs"));
+            _servers.Old.Stop();
+            try
+            {
+                await Assert.ThrowsAsync<ExpectedFileUploadIssue>(() => Upload("note.txt", 5));
+            }
+            finally
+            {
+                _servers.Old.Start();
+            }
         }
 
         [Fact]
@@ -159,6 +190,8 @@ namespace TelvaRio.Tests
             try
             {
                 Logger.TraceError("Upload of {0} failed", args: new object[] { "note.txt" });
+                Logger.TraceDiagnostic("Sending data: {\"Copies\":1}");
+                App.Get<ITrace>().Trace(TraceLevel.Error, "{tag}", "Retry {0}", 2);
             }
             finally
             {
@@ -166,6 +199,8 @@ namespace TelvaRio.Tests
             }
             Assert.Contains("[Error]", log.ToString());
             Assert.Contains("Upload of note.txt failed", log.ToString());
+            Assert.Contains("Sending data: {\"Copies\":1}", log.ToString());
+            Assert.Contains("{tag}:Error:Retry 2", log.ToString());
         }
 
         private static FragmentActivity ActivityWith(params Fragment[] fragments)
@@ -193,6 +228,23 @@ namespace TelvaRio.Tests
                 ActivityWith(fragments);
                 Assert.All(fragments, f => Assert.True(f.IsAdded && f.MContentView != null, f.GetType().Name));
             });
+        }
+
+        [Fact]
+        public void UiWorkReachesTheMainThreadInTheOrderItWasAsked()
+        {
+            FragmentActivity activity = null;
+            App.Device.Run(() => activity = ActivityWith());
+            var order = new List<int>();
+            // Many free workers, as in a busy app, take the queued work at once.
+            ThreadPool.SetMinThreads(32, 32);
+            for (var i = 0; i < 400; i++)
+            {
+                var asked = i;
+                activity.MyRunOnUiThread(() => order.Add(asked));
+            }
+            Assert.True(SpinWait.SpinUntil(() => order.Count == 400, 20000));
+            Assert.Equal(Enumerable.Range(0, 400), order);
         }
 
         [Fact]

@@ -29,11 +29,14 @@ namespace TelvaRio.Droid.Activities
 		private MobileBarcodeScanner scanner;
 		private bool isSendToIntent = false;
 		private bool _cameraAllowed = false;
+		private bool _cameraDenied = false;
+		// Android shows no rationale before the first request and after "don't ask again", so only a
+		// refusal already answered tells the two apart.
         private bool DontAskAgain
         {
             get
             {
-				return Build.VERSION.SdkInt >= BuildVersionCodes.M && ShouldShowRequestPermissionRationale(Camera_permission);
+				return Build.VERSION.SdkInt >= BuildVersionCodes.M && _cameraDenied && !ShouldShowRequestPermissionRationale(Camera_permission);
             }
         }
 
@@ -336,6 +339,7 @@ namespace TelvaRio.Droid.Activities
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults)
         {
 			var resultGranted = grantResults.Length > 0 && grantResults[0] == Permission.Granted;
+			_cameraDenied = !resultGranted;
 
             if (requestCode == QRCODE_CAMERA_PERMISSION_REQUEST_ID)
             {
@@ -346,10 +350,15 @@ namespace TelvaRio.Droid.Activities
 			}
 			else if(requestCode == FILE_PICKER_PERMISSION_REQUEST_ID)
             {
-				isFileChooserOn = false;
+				isFileChooserOn = !resultGranted;
 				if (resultGranted)
 				{
 					StartFilePickerIntent();					
+				}
+				else
+				{
+					// The camera is optional: without it the chooser opens with the files alone.
+					StartActivityForResult(_fileOpenerIntent, FilechooserResultcode);
 				}
 			}
 		}

@@ -441,8 +441,8 @@ namespace TelvaRio.Droid.BLL
                 {
                     if (_lastProfileSync.AddSeconds(1) < DateTime.Now)
                     {
-                        // The timestamp is set before the requests, so a failed sync still counts
-                        // for the one- and five-minute guards.
+                        // The timestamp is set before the requests, so a sync that fails for good
+                        // still counts for the one- and five-minute guards.
                         _lastProfileSync = DateTime.Now;
                         await MyService.SyncServerSettingsToUserProfile("/EvritroAPI/settings");
                         await MyService.SyncServerTextToUserProfile("/EvritroAPI/client/text?jsVariable=TelvaRioCenterText");
@@ -457,6 +457,8 @@ namespace TelvaRio.Droid.BLL
                     if (connectionRetry < MAXRETRY)
                     {
                         connectionRetry++;
+                        // A retry is no second sync, so the one-second guard must let it through.
+                        _lastProfileSync = DateTime.MinValue;
                         Thread.Sleep(500);
                         SyncProfileTask(reactView);
                     }
@@ -775,13 +777,12 @@ namespace TelvaRio.Droid.BLL
                 {
                     FileName = fileName
                 };
+                using (fileStream)
                 using (var outputStream = new MemoryStream())
                 {
                     fileStream.CopyTo(outputStream);
                     fileInfo.Content = outputStream.ToArray();
                 }
-                // Not reached if CopyTo throws, so the stream then stays open.
-                fileStream.Dispose();
                 return fileInfo;
             }
             else
@@ -842,6 +843,9 @@ namespace TelvaRio.Droid.BLL
                 error = ee;
             }
             catch (Android.OS.OperationCanceledException)
+            {
+            }
+            catch (System.OperationCanceledException)
             {
             }
             catch (IOException)

@@ -159,10 +159,11 @@ namespace TelvaRio.Droid.Fragements
 				FormDefaultAction();
 				editorActionEventArgs.Handled = true;
 			}
-
-			// This runs after the branch above too, so Handled ends up false even when
-			// FormDefaultAction ran and the keyboard still receives the action.
-			editorActionEventArgs.Handled = false;
+			else
+			{
+				// Other actions are left to the keyboard.
+				editorActionEventArgs.Handled = false;
+			}
 		}
 
 		/// <summary>

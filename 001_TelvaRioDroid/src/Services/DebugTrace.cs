@@ -21,14 +21,14 @@ namespace TelvaRio.Droid.Services
 		{
 			try
 			{
-				// Tag and level are concatenated into the format string, so braces in the tag or
-				// message are read as placeholders.
-				this.LogMessage (string.Format (tag + ":" + level.ToString () + ":" + message, args));
+				// Only the message is the format string; tag and level are joined to the result, so
+				// braces in the tag stay as they are.
+				this.LogMessage (tag + ":" + level.ToString () + ":" + string.Format (message, args));
 			}
 			catch (FormatException)
 			{
-				// A malformed format is reported through the plain-string overload, whose format
-				// has three valid placeholders, so this cannot recurse again.
+				// A malformed format is reported through this overload again, with a format of three
+				// valid placeholders, so this cannot recurse again.
 				this.Trace (TraceLevel.Error, tag, "Exception during trace of {0} {1} {2}", level, message, string.Join (", ", args ?? new object[0]));
 			}
 		}

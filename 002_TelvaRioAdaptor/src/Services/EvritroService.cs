@@ -128,9 +128,9 @@ namespace TelvaRio.Adaptor.Services
             catch (WebException ew)
             {
                 var status = ew.Status;
-                // Assumes the WebException carries an HttpWebResponse; a connection failure
-                // without a response throws here instead.
-                var httpStatusCode = ((HttpWebResponse)ew.Response).StatusCode;
+                // A failure without a response, such as a lost connection, has no status and is
+                // reported as an upload issue, like any status not listed below.
+                var httpStatusCode = (ew.Response as HttpWebResponse)?.StatusCode;
 
                 switch (httpStatusCode)
                 {
@@ -162,6 +162,9 @@ namespace TelvaRio.Adaptor.Services
                             var fileException = new ExpectedUnSupportedFileType(extension);
                             throw fileException;
                         }
+
+                    default:
+                        throw new ExpectedFileUploadIssue();
                 }
             }
             catch (HttpRequestException httpRequestException)
@@ -184,6 +187,8 @@ namespace TelvaRio.Adaptor.Services
                 {
                     throw new ExpectedFileUploadIssue();
                 }
+                // Any other failure, such as a refused connection, is an upload issue as well.
+                throw new ExpectedFileUploadIssue();
             }
             catch (OperationCanceledException)
             {
@@ -193,6 +198,7 @@ namespace TelvaRio.Adaptor.Services
             }
             catch (ObjectDisposedException)
             {
+                throw new ExpectedFileUploadIssue();
             }
             catch (Exception exx)
             {
@@ -337,7 +343,7 @@ namespace TelvaRio.Adaptor.Services
         /// </summary>
         public void Logoff()
         {
-            // Only the stored entries are removed; see the setting manager for the cached values.
+            // The stored session and user are removed, and the setting manager's cached copies.
             _userProfileMnaManager.RemoveAuthenticationTokens();
             _userProfileMnaManager.RemoveUser();
         }
@@ -366,9 +372,9 @@ namespace TelvaRio.Adaptor.Services
             // Inner spaces are removed as well, so "print server.org" becomes "printserver.org".
             domainName = domainName.Replace(" ", "");
 
-            // The pattern has no anchors and only lower-case letters, so it passes if any part of
-            // the name looks like a dotted host; an all-upper-case name fails.
-            var hostNameRegex = new Regex(@"(?:[a-z0-9](?:[a-z0-9-]{0,61}[a-z0-9])?\.)+[a-z0-9][a-z0-9-]{0,61}[a-z0-9]");
+            // The pattern has no anchors and ignores case, so it passes if any part of the name
+            // looks like a dotted host.
+            var hostNameRegex = new Regex(@"(?:[a-z0-9](?:[a-z0-9-]{0,61}[a-z0-9])?\.)+[a-z0-9][a-z0-9-]{0,61}[a-z0-9]", RegexOptions.IgnoreCase);
             if (!hostNameRegex.IsMatch(domainName))
             {
                 throw new ExpectedInvalidateDomainName();
@@ -388,7 +394,7 @@ namespace TelvaRio.Adaptor.Services
             }
             catch (ObjectDisposedException)
             {
-                //ignored
+                throw new ExpectedCanNotReachHost();
             }
             catch (Exception ex)
             {
@@ -416,8 +422,8 @@ namespace TelvaRio.Adaptor.Services
             // The server returns a JavaScript assignment; the prefix is stripped so the rest
             // parses as JSON.
             jsText = jsText.Replace("var TelvaRioCenterText = ", "");
-            // Assumes the text ends with exactly one ';'; trailing whitespace or a newline would
-            // cut the wrong character and break the JSON.
+            // Trailing whitespace or a newline goes first, so the last character is the ';'.
+            jsText = jsText.TrimEnd();
             jsText = jsText.Substring(0, jsText.Length - 1); // remove the last ';'
             var json = JObject.Parse(jsText);
 
@@ -436,7 +442,7 @@ namespace TelvaRio.Adaptor.Services
             try
             {
                 _webHelper.BaseUri = EvritroServerEndpoint;
-                var response = await _webHelper.GetAsync<HttpResponseMessage>(endPointRelativePath, CancellationToken.None);
+                using var response = await _webHelper.GetAsync<HttpResponseMessage>(endPointRelativePath, CancellationToken.None);
 
                 // The version is checked before the body is read, so an old or unlabelled server
                 // fails before any setting is stored.

@@ -331,8 +331,7 @@ namespace TelvaRio.Adaptor.Services
                 var isAuthenticationAlive = false;
                 lock (_locker)
                 {
-                    // Reads the store directly rather than the cache, so the cached
-                    // AuthenticationTokens can still hold cookies after this removes them.
+                    // Reads the store directly rather than the cache.
                     var authenticationTokens = _settingStore.ReadSetting<CookieCollection>(Setting_key_AuthenticationTokens);
                     if (authenticationTokens != null)
                     {
@@ -343,13 +342,14 @@ namespace TelvaRio.Adaptor.Services
                             isAuthenticationAlive = true;
                         }
                     }
-                }
 
-                if (!isAuthenticationAlive)
-                {
-                    // Runs outside the lock; an expired or absent token set is deleted from the
-                    // store as a side effect of this getter.
-                    _settingStore.RemoveSetting(Setting_key_AuthenticationTokens);
+                    if (!isAuthenticationAlive)
+                    {
+                        // Under the same lock as the read, so tokens saved meanwhile are kept; an
+                        // expired or absent token set is deleted from the store and the cache.
+                        _settingStore.RemoveSetting(Setting_key_AuthenticationTokens);
+                        _authenticationTokens = null;
+                    }
                 }
 
                 return isAuthenticationAlive;
@@ -361,9 +361,11 @@ namespace TelvaRio.Adaptor.Services
         /// </summary>
         public void RemoveUser()
         {
-            // Only the stored entry is removed; the static cached user stays and is still returned
-            // by User.
-            _settingStore.RemoveSetting(Setting_Key_User);
+            lock (_locker)
+            {
+                _settingStore.RemoveSetting(Setting_Key_User);
+                _user = null;
+            }
         }
 
         /// <summary>
@@ -371,9 +373,11 @@ namespace TelvaRio.Adaptor.Services
         /// </summary>
         public void RemoveAuthenticationTokens()
         {
-            // Only the stored entry is removed; the cached AuthenticationTokens stays until
-            // overwritten.
-            _settingStore.RemoveSetting(Setting_key_AuthenticationTokens);
+            lock (_locker)
+            {
+                _settingStore.RemoveSetting(Setting_key_AuthenticationTokens);
+                _authenticationTokens = null;
+            }
         }
     }
 }

@@ -128,16 +128,19 @@ namespace TelvaRio.Adaptor.Services
                             if (typeof(TResp) == typeof(HttpResponseMessage))
                                 return (TResp)((object)response);
                             responseContent = await ReadResponse<TResp>(response.Content);
+                            // A text result is read whole; a stream still needs its response.
+                            if (!(responseContent is Stream)) response.Dispose();
                             return responseContent;
                         }
                     }
-                    catch (TaskCanceledException ex)
+                    catch (TaskCanceledException)
                     {
                         // HttpClient reports both a caller cancel and its own Timeout as
-                        // TaskCanceledException. Only the token on the exception tells them apart.
+                        // TaskCanceledException. Only the caller's token tells them apart, as the
+                        // exception's token is cancelled by a timeout too.
                         // A caller cancel is not an error: it returns default(TResp), so null for
                         // reference types.
-                        if (ex.CancellationToken.IsCancellationRequested)
+                        if (cancelToken.IsCancellationRequested)
                         {
                             Logger.TraceDiagnostic("Request to {0} was cancelled!", args: new object[] { relativePath });
                             return responseContent;
@@ -174,12 +177,13 @@ namespace TelvaRio.Adaptor.Services
                         if (typeof(TResp) == typeof(HttpResponseMessage))
                             return (TResp)((object)response);
                         responseContent = await ReadResponse<TResp>(response.Content);
+                        if (!(responseContent is Stream)) response.Dispose();
                         return responseContent;
                     }
                 }
-                catch (TaskCanceledException ex)
+                catch (TaskCanceledException)
                 {
-                    if (ex.CancellationToken.IsCancellationRequested)
+                    if (cancelToken.IsCancellationRequested)
                     {
                         Logger.TraceDiagnostic("Request to {0} was cancelled!", args: new object[] { relativePath });
                         return responseContent;
@@ -275,14 +279,15 @@ namespace TelvaRio.Adaptor.Services
                         {
                             try
                             {
-                                var response = await client.SendAsync(multipartContent, cancelToken);
-                                return response;
+                                // A refused upload raises HttpRequestException with its status.
+                                using (var response = await client.SendAsync(multipartContent, cancelToken))
+                                    return response.EnsureSuccessStatusCode();
                             }
-                            catch (TaskCanceledException ex)
+                            catch (TaskCanceledException)
                             {
                                 // A caller cancel yields a null response, and UploadAsync then
                                 // completes normally. A timeout raises ExpectedRequestTimeOut.
-                                if (ex.CancellationToken.IsCancellationRequested)
+                                if (cancelToken.IsCancellationRequested)
                                 {
                                     Logger.TraceDiagnostic("Request to {0} was cancelled!", args: new object[] { endPointRelativePath });
                                     return null;
@@ -349,7 +354,7 @@ namespace TelvaRio.Adaptor.Services
                 System.Threading.Thread.Sleep(2000);
                 httpClient.Dispose();
                 handler.Dispose();
-            });
+            }).Start();
             return response;
         }
 
@@ -382,7 +387,7 @@ namespace TelvaRio.Adaptor.Services
                 System.Threading.Thread.Sleep(2000);
                 httpClient.Dispose();
                 handler.Dispose(); 
-            });
+            }).Start();
             return response;
         }
 

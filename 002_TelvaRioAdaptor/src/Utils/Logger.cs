@@ -53,8 +53,8 @@ namespace TelvaRio.Adaptor.Utils
                 {
                     // With args present, the message is a composite format string; braces meant
                     // literally must be doubled or string.Format throws, and the whole trace is
-                    // then dropped.
-                    messageSection = args == null ? message : string.Format(message, args);
+                    // then dropped. Without args it is kept as it is.
+                    messageSection = args == null || args.Length == 0 ? message : string.Format(message, args);
                 }
 
                 // Any TraceLevel other than the three named below reaches ITrace with an empty
