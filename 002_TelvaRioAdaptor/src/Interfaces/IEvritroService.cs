@@ -16,7 +16,7 @@ namespace TelvaRio.Adaptor.Interfaces
         void Logoff();
         Task<bool> ValidateDomain(string domainName, int portNumber, string endPointRelativePath = "/myprintcenter");
         Task<bool> SyncServerSettingsToUserProfile(string endPointRelativePath = "/EvritroAPI/settings");
-        Task<bool> SyncServerTextToUserProfile(string endPointReleateivePath = "/EvritroAPI/client/text?jsVariable=TelvaRioCenterText");
+        Task<bool> SyncServerTextToUserProfile(string endPointRelativePath = "/EvritroAPI/client/text?jsVariable=TelvaRioCenterText");
         /// <summary>
         /// The default path holds a {0} placeholder to be filled before use; progress is reported
         /// as two long values.

@@ -25,7 +25,7 @@ namespace TelvaRio.Adaptor.Services
     {
         private readonly WebReqeustHelper _webHelper;
 
-        private readonly IUserAccountSettingManager _userProfileMnaManager;
+        private readonly IUserAccountSettingManager _userAccountSettingManager;
 
         private const string EvritroApiAuthenticationRequestHeader = "Authorization";
         private const string EvritroApiVersionHeader = "X-EVRITRO-API-VERSION";
@@ -49,20 +49,20 @@ namespace TelvaRio.Adaptor.Services
         /// Initializes a new instance of the <see cref="EvritroService" /> class.
         /// </summary>
         /// <param name="currentUserAgentInfo">The current user agent information.</param>
-        /// <param name="userProfileMnaManager">The user profile mna manager.</param>
+        /// <param name="userAccountSettingManager">The user account setting manager.</param>
         /// <exception cref="Exception"></exception>
-        public EvritroService(IUserAgentInfo currentUserAgentInfo, IUserAccountSettingManager userProfileMnaManager)
+        public EvritroService(IUserAgentInfo currentUserAgentInfo, IUserAccountSettingManager userAccountSettingManager)
         {
             if (currentUserAgentInfo == null)
             {
                 throw new Exception("currentUserAgentInfo is required");
             }
 
-            if (userProfileMnaManager == null)
+            if (userAccountSettingManager == null)
             {
-                throw new Exception("userProfileMnaManager is required");
+                throw new Exception("userAccountSettingManager is required");
             }
-            _userProfileMnaManager = userProfileMnaManager;
+            _userAccountSettingManager = userAccountSettingManager;
 
             var userAgent = currentUserAgentInfo.ToUserAgentString();
 
@@ -112,7 +112,7 @@ namespace TelvaRio.Adaptor.Services
             {
                 // Reading EvritroServerEndpoint throws if no domain has been validated yet.
                 _webHelper.BaseUri = EvritroServerEndpoint;
-                _webHelper.Cookies = _userProfileMnaManager.AuthenticationTokens;
+                _webHelper.Cookies = _userAccountSettingManager.AuthenticationTokens;
                 _webHelper.SetTimeOut(UploadFileTimeOutSeconds);
                 await _webHelper.UploadAsync(endPointRelativePath, fileContent, fileName,
                     mimeTypeFromExtension, metaData,
@@ -237,12 +237,12 @@ namespace TelvaRio.Adaptor.Services
             {
                 // The endpoint is only stored after ValidateDomain reaches the server, so every
                 // other call requires that step first.
-                if (_userProfileMnaManager.EvritroServerEndpoint == null)
+                if (_userAccountSettingManager.EvritroServerEndpoint == null)
                 {
                     throw new Exception("Validate Domain first");
                 }
 
-                return _userProfileMnaManager.EvritroServerEndpoint;
+                return _userAccountSettingManager.EvritroServerEndpoint;
             }
         }
 
@@ -321,19 +321,19 @@ namespace TelvaRio.Adaptor.Services
             }
 
             // The cookies the helper collected during this login become the stored session tokens.
-            _userProfileMnaManager.AuthenticationTokens = _webHelper.Cookies;
+            _userAccountSettingManager.AuthenticationTokens = _webHelper.Cookies;
 
             // When the server sends no user URI, it is taken from the URI cookie, URL-decoded; a
             // missing cookie leaves it null.
-            if (string.IsNullOrEmpty(user.UserUri) && _userProfileMnaManager.AuthenticationTokens != null)
+            if (string.IsNullOrEmpty(user.UserUri) && _userAccountSettingManager.AuthenticationTokens != null)
             {
-                var firstOrDefault = _userProfileMnaManager.AuthenticationTokens.Cast<Cookie>()
+                var userUriCookie = _userAccountSettingManager.AuthenticationTokens.Cast<Cookie>()
                     .FirstOrDefault(c => c.Name == EvritroApiUserUriCookie);
-                user.UserUri = WebUtility.UrlDecode(firstOrDefault?.Value);
+                user.UserUri = WebUtility.UrlDecode(userUriCookie?.Value);
 
             }
             // Stored once its URI is known, so a restored session still knows where to upload.
-            _userProfileMnaManager.User = user;
+            _userAccountSettingManager.User = user;
 
             return true;
         }
@@ -344,8 +344,8 @@ namespace TelvaRio.Adaptor.Services
         public void Logoff()
         {
             // The stored session and user are removed, and the setting manager's cached copies.
-            _userProfileMnaManager.RemoveAuthenticationTokens();
-            _userProfileMnaManager.RemoveUser();
+            _userAccountSettingManager.RemoveAuthenticationTokens();
+            _userAccountSettingManager.RemoveUser();
         }
 
         /// <summary>
@@ -381,8 +381,8 @@ namespace TelvaRio.Adaptor.Services
             }
 
             // Port 80 alone selects plain http; every other port, including 8080, uses https.
-            var httpVerb = portNumber == 80 ? "http" : "https";
-            var printCenterUri = new UriBuilder(httpVerb, domainName, iPort).Uri;
+            var scheme = portNumber == 80 ? "http" : "https";
+            var printCenterUri = new UriBuilder(scheme, domainName, iPort).Uri;
 
             try
             {
@@ -390,7 +390,7 @@ namespace TelvaRio.Adaptor.Services
                 await _webHelper.GetAsync<string>(endPointRelativePath, CancellationToken.None);
                 // The endpoint is stored only after the server answers, so a failed probe keeps
                 // the previous endpoint.
-                _userProfileMnaManager.EvritroServerEndpoint = printCenterUri;
+                _userAccountSettingManager.EvritroServerEndpoint = printCenterUri;
             }
             catch (ObjectDisposedException)
             {
@@ -428,7 +428,7 @@ namespace TelvaRio.Adaptor.Services
             var json = JObject.Parse(jsText);
 
             // A missing key stores an empty message rather than null.
-            _userProfileMnaManager.UploadSizeErrorMessage = (json[EvritroUploadMessageKey] != null ? json[EvritroUploadMessageKey].ToObject<string>() : "");
+            _userAccountSettingManager.UploadSizeErrorMessage = (json[EvritroUploadMessageKey] != null ? json[EvritroUploadMessageKey].ToObject<string>() : "");
             return true;
         }
 
@@ -460,8 +460,8 @@ namespace TelvaRio.Adaptor.Services
                     // else, including a missing key, turns it off.
                     var qrEnabled = json[EvritroSettingsRoot][EvritroSettingsQRCodeReleaseEnabledKey] != null ? json[EvritroSettingsRoot][EvritroSettingsQRCodeReleaseEnabledKey].ToString().ToLower() : "";
 
-                    _userProfileMnaManager.MaximumAllowedUpload = maxUpload;
-                    _userProfileMnaManager.QRCodeReleaseEnabled
+                    _userAccountSettingManager.MaximumAllowedUpload = maxUpload;
+                    _userAccountSettingManager.QRCodeReleaseEnabled
                         = ((qrEnabled == "allow") || (qrEnabled == "yes") || (qrEnabled == "true"));
 
                     // The server's finishing options, over the defaults where it sends none, become
@@ -479,7 +479,7 @@ namespace TelvaRio.Adaptor.Services
                         defaultFinishingOption.Copies = int.Parse(defaultFinishingOptionJson["Copies"].ToObject<string>());
                         defaultFinishingOption.DefaultPageSize = defaultFinishingOptionJson["DefaultPageSize"].ToObject<string>();
                     }
-                    _userProfileMnaManager.DefaultFinishingOptionsForUpload = defaultFinishingOption;
+                    _userAccountSettingManager.DefaultFinishingOptionsForUpload = defaultFinishingOption;
                 }
             }
             catch (Exception ex)
@@ -529,7 +529,7 @@ namespace TelvaRio.Adaptor.Services
 
             // Stored only after the checks pass, so a rejected server never changes the saved
             // version.
-            _userProfileMnaManager.EvritroServerVersion = Version.Parse(version);
+            _userAccountSettingManager.EvritroServerVersion = Version.Parse(version);
         }
 
         private static bool ConvertToBool(string value)

@@ -108,7 +108,7 @@ namespace TelvaRio.Adaptor.Services
             // OldNativeMessageHandler and send HTTP/1.0. Both branches must map cancellation and
             // timeout the same way.
             if ((int)global::Android.OS.Build.VERSION.SdkInt >= 21)
-                return await UsingHttpHandler<TResp>(async (httpClient, httphander) =>
+                return await UsingHttpHandler<TResp>(async (httpClient, httpHandler) =>
                 {
                     AddUserAgentToHeader(httpClient, headers);
                     try
@@ -161,7 +161,7 @@ namespace TelvaRio.Adaptor.Services
                         throw;
                     }
                 });
-            return await OldUsingHttpHandler<TResp>(async (httpClient, httphander) =>
+            return await OldUsingHttpHandler<TResp>(async (httpClient, httpHandler) =>
             {
                 AddUserAgentToHeader(httpClient, headers);
                 try
@@ -240,11 +240,11 @@ namespace TelvaRio.Adaptor.Services
         {
             endPointRelativePath = NormalizeRelativePath(endPointRelativePath);
 
-            async Task<HttpResponseMessage> SendUpload(HttpClient client, CommonHttphandler httphander)
+            async Task<HttpResponseMessage> SendUpload(HttpClient client, CommonHttphandler httpHandler)
             {
                 // Progress is reported through the handler, so it must be registered before
                 // SendAsync starts writing the body.
-                httphander.RegisterForProgress(progressCallback);
+                httpHandler.RegisterForProgress(progressCallback);
                 using (var formDataContent = new MultipartFormDataContent())
                 {
                     // The JSON job options go in the "MetaData" part, which is added before the
@@ -341,14 +341,14 @@ namespace TelvaRio.Adaptor.Services
             // Cookies the handler received during the request are copied back into the shared
             // container. When the container holds none for BaseUri, the stored cookies are left as
             // they are.
-            var cc = new CookieCollection();
-            var recookies = handler.CookieContainer.GetCookies(BaseUri);
-            for (var i=0; i< recookies.Count; i++)
+            var receivedCookies = new CookieCollection();
+            var containerCookies = handler.CookieContainer.GetCookies(BaseUri);
+            for (var i=0; i< containerCookies.Count; i++)
             {
-                cc.Add(recookies[i]);
+                receivedCookies.Add(containerCookies[i]);
             }
-            if (cc.Count > 0)
-                Cookies = cc;
+            if (receivedCookies.Count > 0)
+                Cookies = receivedCookies;
             new System.Threading.Thread(() =>
             {
                 System.Threading.Thread.Sleep(2000);
@@ -374,14 +374,14 @@ namespace TelvaRio.Adaptor.Services
             var response =
                         await action(httpClient, handler);
 
-            var cc = new CookieCollection();
-            var recookies = handler.CookieContainer.GetCookies(BaseUri);
-            for (var i = 0; i < recookies.Count; i++)
+            var receivedCookies = new CookieCollection();
+            var containerCookies = handler.CookieContainer.GetCookies(BaseUri);
+            for (var i = 0; i < containerCookies.Count; i++)
             {
-                cc.Add(recookies[i]);
+                receivedCookies.Add(containerCookies[i]);
             }
-            if (cc.Count > 0)
-                Cookies = cc;
+            if (receivedCookies.Count > 0)
+                Cookies = receivedCookies;
             new System.Threading.Thread(() =>
             {
                 System.Threading.Thread.Sleep(2000);

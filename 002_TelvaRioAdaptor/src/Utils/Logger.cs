@@ -38,14 +38,14 @@ namespace TelvaRio.Adaptor.Utils
             {
                 // Keeps only the text after the last '/', so "a/b/Logger.cs" gives "Logger.cs"; a
                 // path using '\' separators is kept whole.
-                var lastIndexOfSlash = sourceFilePath.Split('/').Last();
-                var header = string.Format(HeaderFormat, sourceLineNumber, lastIndexOfSlash, memberName);
-                var e = string.Empty;
+                var fileName = sourceFilePath.Split('/').Last();
+                var header = string.Format(HeaderFormat, sourceLineNumber, fileName, memberName);
+                var exceptionSection = string.Empty;
                 if (exception != null)
                 {
                     // The exception section starts and ends with a newline so the stack trace sits
                     // on its own lines under the header.
-                    e = $"\nAn exception occured: {exception.Message}\n{exception.StackTrace}\n";
+                    exceptionSection = $"\nAn exception occured: {exception.Message}\n{exception.StackTrace}\n";
                 }
 
                 var messageSection = string.Empty;
@@ -75,7 +75,7 @@ namespace TelvaRio.Adaptor.Utils
 
                 // The level label is not part of this string; it goes to ITrace as its own
                 // argument.
-                var logString = header + messageSection + e;
+                var logString = header + messageSection + exceptionSection;
 
                 // Resolved on every call rather than cached, so the registered ITrace can change
                 // after start-up.
