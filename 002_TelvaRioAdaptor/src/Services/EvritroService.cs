@@ -127,7 +127,6 @@ namespace TelvaRio.Adaptor.Services
             }
             catch (WebException ew)
             {
-                var status = ew.Status;
                 // A failure without a response, such as a lost connection, has no status and is
                 // reported as an upload issue, like any status not listed below.
                 var httpStatusCode = (ew.Response as HttpWebResponse)?.StatusCode;
@@ -147,7 +146,7 @@ namespace TelvaRio.Adaptor.Services
                         throw new ExpectedRequestTimeOut();
 
                     //The server is refusing to process a request because the request entity is larger than the server is willing or able to process. 
-                    case (HttpStatusCode)413:
+                    case HttpStatusCode.RequestEntityTooLarge:
                         // A 413 is not thrown inside the catch; it is thrown after the finally
                         // block so the timeout is restored first.
                         fileSizeError = true;
@@ -158,10 +157,7 @@ namespace TelvaRio.Adaptor.Services
                         throw new ExpectedRequestTimeOut();
 
                     case HttpStatusCode.UnsupportedMediaType:
-                        {
-                            var fileException = new ExpectedUnSupportedFileType(extension);
-                            throw fileException;
-                        }
+                        throw new ExpectedUnSupportedFileType(extension);
 
                     default:
                         throw new ExpectedFileUploadIssue();
@@ -360,9 +356,8 @@ namespace TelvaRio.Adaptor.Services
         /// <exception cref="ExpectedCanNotReachHost"></exception>
         public async Task<bool> ValidateDomain(string domainName, int portNumber, string endPointRelativePath)
         {
-            var iPort = portNumber;
             // Valid TCP ports are 1 to 65535; the check runs before any network use.
-            if (iPort < 1 || iPort > 65535)
+            if (portNumber < 1 || portNumber > 65535)
             {
                 throw new ExpectedHostPortOutSideRange();
             }
@@ -382,7 +377,7 @@ namespace TelvaRio.Adaptor.Services
 
             // Port 80 alone selects plain http; every other port, including 8080, uses https.
             var scheme = portNumber == 80 ? "http" : "https";
-            var printCenterUri = new UriBuilder(scheme, domainName, iPort).Uri;
+            var printCenterUri = new UriBuilder(scheme, domainName, portNumber).Uri;
 
             try
             {
@@ -535,9 +530,9 @@ namespace TelvaRio.Adaptor.Services
         private static bool ConvertToBool(string value)
         {
             // The replacements run in order on the whole string: "NO" is turned into "FALSE"
-            // before the single "N", and "YES" before "Y". Words are changed too, so "ALLOW" has
-            // already become "ALLOW" minus nothing but "DENY" becomes "DETRUE"; any text that does
-            // not end as exactly TRUE or FALSE gives false.
+            // before the single "N", and "YES" before "Y". Letters inside words are changed too,
+            // so "DENY" has become "DEFALSETRUE" before its own replacement runs; any text that
+            // does not end as exactly TRUE or FALSE gives false.
             value = value.ToUpper().Replace("YES", "TRUE").Replace("Y", "TRUE").Replace("1", "TRUE").Replace("NO", "FALSE").Replace("N", "FALSE").Replace("0", "FALSE").Replace("ALLOW", "TRUE").Replace("DENY", "FALSE");
             var result = false;
             // A value that does not parse leaves the result false.

@@ -107,7 +107,7 @@ namespace TelvaRio.Adaptor.Services
             // Android API level 21 and above go through NativeMessageHandler. Older levels use
             // OldNativeMessageHandler and send HTTP/1.0. Both branches must map cancellation and
             // timeout the same way.
-            if ((int)global::Android.OS.Build.VERSION.SdkInt >= 21)
+            if (global::Android.OS.Build.VERSION.SdkInt >= global::Android.OS.BuildVersionCodes.Lollipop)
                 return await UsingHttpHandler<TResp>(async (httpClient, httpHandler) =>
                 {
                     AddUserAgentToHeader(httpClient, headers);
@@ -232,7 +232,7 @@ namespace TelvaRio.Adaptor.Services
         /// </summary>
         internal async Task<bool> DeleteAsync<T>(string endPointRelativePath, T data, CancellationToken cancelToken, Dictionary<string,string> headers = null)
         {            
-            var response = await ExecuteRawRequestAsync<string>(endPointRelativePath, HttpMethod.Delete, JsonConvert.SerializeObject(data), cancelToken, headers);
+            await ExecuteRawRequestAsync<string>(endPointRelativePath, HttpMethod.Delete, JsonConvert.SerializeObject(data), cancelToken, headers);
             return true;
         }
 
@@ -312,7 +312,7 @@ namespace TelvaRio.Adaptor.Services
                 }
             }
 
-            if ((int)global::Android.OS.Build.VERSION.SdkInt >= 21)
+            if (global::Android.OS.Build.VERSION.SdkInt >= global::Android.OS.BuildVersionCodes.Lollipop)
                 await UsingHttpHandler<HttpResponseMessage>(SendUpload);
             else
                 await OldUsingHttpHandler<HttpResponseMessage>(SendUpload);
