@@ -718,7 +718,7 @@ namespace TelvaRio.Droid.BLL
             Stream fileStream;
             try
             {
-                filePath = FilePathUtility2.GetUriRealPath(ctx, fileUri);
+                filePath = FilePathUtility.GetUriRealPath(ctx, fileUri);
             }
             catch (Exception ex)
             {
@@ -732,7 +732,7 @@ namespace TelvaRio.Droid.BLL
                 throw new ExpectedFileNotFound();
             }
             fileStream = null;
-            if (FilePathUtility2.IsContentUri(fileUri))
+            if (FilePathUtility.IsContentUri(fileUri))
             {
                 // For content URIs the name is the part after the last slash of the resolved path.
                 fileName = filePath;
