@@ -22,15 +22,15 @@ namespace TelvaRio.Droid
     internal static class Extensions
     {
         #region Animation
-        private const int RIFC = Resource.Id.root_innerfragmentcontainer;
-        private const int RACFRI = Resource.Animation.cardfront_in;
-        private const int RACFRO = Resource.Animation.cardfront_out;
-        private const int RACFLI = Resource.Animation.cardback_in;
-        private const int RACFLO = Resource.Animation.cardback_out;
-        private const int RACHSI = Resource.Animation.headerslidein;
-        private const int RACHSO = Resource.Animation.headerslideout;
-        private const int RACPSI = Resource.Animation.popup_slide_in;
-        private const int RACPSO = Resource.Animation.popup_slide_out;
+        private const int FragmentContainerId = Resource.Id.root_innerfragmentcontainer;
+        private const int CardFrontInAnimation = Resource.Animation.cardfront_in;
+        private const int CardFrontOutAnimation = Resource.Animation.cardfront_out;
+        private const int CardBackInAnimation = Resource.Animation.cardback_in;
+        private const int CardBackOutAnimation = Resource.Animation.cardback_out;
+        private const int HeaderSlideInAnimation = Resource.Animation.headerslidein;
+        private const int HeaderSlideOutAnimation = Resource.Animation.headerslideout;
+        private const int PopupSlideInAnimation = Resource.Animation.popup_slide_in;
+        private const int PopupSlideOutAnimation = Resource.Animation.popup_slide_out;
 
         public enum AnimateStyle
         {
@@ -49,16 +49,16 @@ namespace TelvaRio.Droid
             // CardFlip also supplies pop animations, so reversing it from the back stack plays the
             // back-card pair; the slide styles set only enter and exit.
             if(style == Extensions.AnimateStyle.CardFlip)
-                ft.SetCustomAnimations(RACFRI,
-                    RACFRO,
-                    RACFLI,
-                    RACFLO);
+                ft.SetCustomAnimations(CardFrontInAnimation,
+                    CardFrontOutAnimation,
+                    CardBackInAnimation,
+                    CardBackOutAnimation);
 
             if(style == Extensions.AnimateStyle.HeaderSlideIn)
-                ft.SetCustomAnimations(RACHSI, RACHSO);
+                ft.SetCustomAnimations(HeaderSlideInAnimation, HeaderSlideOutAnimation);
 
             if(style == Extensions.AnimateStyle.PopupSlideIn)
-                ft.SetCustomAnimations(RACPSI, RACPSO);
+                ft.SetCustomAnimations(PopupSlideInAnimation, PopupSlideOutAnimation);
             return ft;
         }
         #endregion
@@ -83,7 +83,7 @@ namespace TelvaRio.Droid
             // An already added fragment adds nothing here, so the transaction can stay empty and
             // no commit is needed.
             if(!frag.IsAdded)
-                ft.Add(RIFC, frag, frag.GetType().FullName).Hide(frag);
+                ft.Add(FragmentContainerId, frag, frag.GetType().FullName).Hide(frag);
 
             return ft;
         }

@@ -93,7 +93,7 @@ namespace TelvaRio.Droid
                 {
                     // For these providers the last path segment is returned as is, with no query
                     // made.
-                    if(IsThriedPartyProvider(uri.Authority))
+                    if(IsThirdPartyProvider(uri.Authority))
                         ret = uri.LastPathSegment;
                     else
                         ret = GetImageRealPath(ctx.ContentResolver, uri, null);
@@ -166,7 +166,7 @@ namespace TelvaRio.Droid
             return ret;
         }
 
-        private static bool IsThriedPartyProvider(string uriAuthority)
+        private static bool IsThirdPartyProvider(string uriAuthority)
         {
             bool ret = false;
 

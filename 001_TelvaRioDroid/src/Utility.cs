@@ -17,12 +17,12 @@ namespace TelvaRio.Droid
 {
     public static class Utility
     {
-        private const string IconmooonFontPath = "fonts/icomoon.ttf";
+        private const string IconMoonFontPath = "fonts/icomoon.ttf";
         private const string AlrightSansFontPath = "fonts/alrightsans-regular-v4.otf";
 
         public static void ApplyIconMoonFont(TextView view)
         {
-            var tf = Typeface.CreateFromAsset(view.Context.Assets, IconmooonFontPath);
+            var tf = Typeface.CreateFromAsset(view.Context.Assets, IconMoonFontPath);
             view.SetTypeface(tf, TypefaceStyle.Normal);
         }
 

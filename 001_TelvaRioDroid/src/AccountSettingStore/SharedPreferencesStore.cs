@@ -38,9 +38,9 @@ namespace TelvaRio.Droid.AccountSettingStore
                 // been saved as a JSON array of cookies.
                 if (typeof(T) == typeof(CookieCollection))
                 {
-                    var cookes = JsonConvert.DeserializeObject<Cookie[]>(json);
+                    var cookies = JsonConvert.DeserializeObject<Cookie[]>(json);
                     var collection = new CookieCollection();
-                    cookes.ForEach(collection.Add);
+                    cookies.ForEach(collection.Add);
                     return (T)Convert.ChangeType(collection, typeof(T));
                 }
                 return JsonConvert.DeserializeObject<T>(json);

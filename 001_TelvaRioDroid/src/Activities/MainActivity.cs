@@ -446,10 +446,10 @@ namespace TelvaRio.Droid.Activities
 		{
 			if (goahead)
 			{
-				var c = new Intent(Intent.ActionMain);
-				c.AddCategory(Intent.CategoryHome);
-				c.SetFlags(ActivityFlags.NewTask);
-				StartActivity(c);
+				var homeIntent = new Intent(Intent.ActionMain);
+				homeIntent.AddCategory(Intent.CategoryHome);
+				homeIntent.SetFlags(ActivityFlags.NewTask);
+				StartActivity(homeIntent);
 			}
 		}
 

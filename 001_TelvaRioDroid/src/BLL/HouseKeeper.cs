@@ -169,8 +169,8 @@ namespace TelvaRio.Droid.BLL
             }
             else if (IsPpcWeb(targetUrl) && !targetUrl.Contains("NoHeaderMode") && !targetUrl.Contains(".asp"))
             {
-                string d = targetUrl.Contains("?") ? "&" : "?";
-                targetUrl = string.Concat(targetUrl, d, "NoHeaderMode=1");
+                string separator = targetUrl.Contains("?") ? "&" : "?";
+                targetUrl = string.Concat(targetUrl, separator, "NoHeaderMode=1");
             }
             return targetUrl;
         }
@@ -482,7 +482,7 @@ namespace TelvaRio.Droid.BLL
         /// <summary>
         /// Message types not listed in the switch show nothing.
         /// </summary>
-        public void ShowOverLayerMessage(MessageType messageType, Action action = null, string buttonTtile = "")
+        public void ShowOverLayerMessage(MessageType messageType, Action action = null, string buttonTitle = "")
         {
             ExpectedExcetpion error = null;
             switch (messageType)
@@ -511,7 +511,7 @@ namespace TelvaRio.Droid.BLL
                     TryUi(u => u.ShowMessageDialog(error.Title, error.Message, new MessageButton()
                     {
                         Action = action,
-                        Title = buttonTtile
+                        Title = buttonTitle
                     }, null));
                 }
             }
@@ -824,17 +824,17 @@ namespace TelvaRio.Droid.BLL
                 {
                     // Progress text as a percentage, e.g. 512 of 2048 bytes gives "25.00 %"
                     // depending on culture. The cancel button is dropped once all bytes are sent.
-                    var process = decimal.Divide(transfered, total).ToString("P");
+                    var progress = decimal.Divide(transfered, total).ToString("P");
                     var transferString = Utility.GetFileSizeString(transfered);
                     var totalString = Utility.GetFileSizeString(total);
                     // total of zero would make decimal.Divide throw inside the progress callback.
                     if(transfered < total)
                     {
-                        ShowOverLayerWithLoading($"{transferString} ({totalString}) " + process, false , true);
+                        ShowOverLayerWithLoading($"{transferString} ({totalString}) " + progress, false , true);
                     }
                     else
                     {
-                        ShowOverLayerWithLoading($"{transferString} ({totalString}) " + process, false);
+                        ShowOverLayerWithLoading($"{transferString} ({totalString}) " + progress, false);
                     }
                 }, _cancellationTokenSource.Token , printJobUri);
             }

@@ -40,15 +40,15 @@ namespace TelvaRio.Droid.Fragements
             }
 
             ShowLoading(_mConnectButton);
-            int p;
+            int port;
             // A port that is empty or not a number is passed on as -1.
-            if (!int.TryParse(_mHostPortEditText.Text, out p))
+            if (!int.TryParse(_mHostPortEditText.Text, out port))
             {
-                p = -1;
+                port = -1;
             }
             // HideLoading is the success callback; on failure the loading state is left to the
             // error path.
-            Hk.ValidateDomain(_mHostEditText.Text.Trim(), p, HideLoading, m =>
+            Hk.ValidateDomain(_mHostEditText.Text.Trim(), port, HideLoading, m =>
             {
                 ShowError(m.Message);
                 ShakeMe();

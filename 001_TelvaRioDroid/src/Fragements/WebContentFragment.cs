@@ -166,18 +166,18 @@ namespace TelvaRio.Droid.Fragements
 
         private void CancelTasks(params CancellationTokenSource[] tasksToCancel)
         {
-            var realtask = new List<CancellationTokenSource>();
+            var tokenSources = new List<CancellationTokenSource>();
             if (tasksToCancel.Length == 0)
             {
-                realtask.Add(_pendingCompleteLoadTask);
-                realtask.Add(_pendingNewViewTask);
+                tokenSources.Add(_pendingCompleteLoadTask);
+                tokenSources.Add(_pendingNewViewTask);
             }
             else
             {
-                realtask.AddRange(tasksToCancel);
+                tokenSources.AddRange(tasksToCancel);
             }
 
-            realtask.ForEach(x =>
+            tokenSources.ForEach(x =>
             {
                 if (x != null) x.Cancel();
             });
@@ -270,7 +270,7 @@ namespace TelvaRio.Droid.Fragements
             Hk.ShowOverLayerMessage(messageType, () => Reload(), "Try again");
         }
 
-        private bool IngoreUrl(string url)
+        private bool IgnoreUrl(string url)
         {
             url = url.ToLower();
             if (url.Contains("redirect.asp"))
@@ -449,7 +449,7 @@ namespace TelvaRio.Droid.Fragements
 
         private void OnWebLoading(bool isStart, string loadUrl, string originalUrl)
         {
-            if (IngoreUrl(loadUrl))
+            if (IgnoreUrl(loadUrl))
             {
                 return;
             }
