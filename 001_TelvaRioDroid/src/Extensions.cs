@@ -483,15 +483,14 @@ namespace TelvaRio.Droid
                     actionfalse?.Invoke();
             });
 
-            var frag = act.SupportFragmentManager.FindFragmentByTag(typeof(T1).FullName);
-            T1 binfrag = frag as T1;
+            var frag = act.SupportFragmentManager.FindFragmentByTag(typeof(T1).FullName) as T1;
 
-            if(binfrag != null)
+            if(frag != null)
             {
                 if(onUIThread)
-                    act.MyRunOnUiThread(() => { action(binfrag); });
+                    act.MyRunOnUiThread(() => { action(frag); });
                 else
-                    action(binfrag);
+                    action(frag);
             }
             else
             {
@@ -509,16 +508,15 @@ namespace TelvaRio.Droid
         /// </summary>
         public static FragmentActivity IfFragAdded<T1>(this FragmentActivity act, Action<T1> action, bool onUIThread = true) where T1 : BaseFragment
         {
-            var frag = act.SupportFragmentManager.FindFragmentByTag(typeof(T1).FullName);
-            T1 binfrag = frag as T1;
-            if(binfrag == null)
+            var frag = act.SupportFragmentManager.FindFragmentByTag(typeof(T1).FullName) as T1;
+            if(frag == null)
                 return act;
 
             if(onUIThread)
-                act.MyRunOnUiThread(() => { if(binfrag.IsAdded) action?.Invoke(binfrag); });
+                act.MyRunOnUiThread(() => { if(frag.IsAdded) action?.Invoke(frag); });
             else
             {
-                if(binfrag.IsAdded) action?.Invoke(binfrag);
+                if(frag.IsAdded) action?.Invoke(frag);
             }
             return act;
         }

@@ -44,7 +44,7 @@ namespace TelvaRio.Droid
         public static string GetPath(Android.Net.Uri uri)
         {
             Android.Content.Context ctx = Android.App.Application.Context;
-            bool isKitKat = (int)Build.VERSION.SdkInt >= 19;
+            bool isKitKat = Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat;
             if(isKitKat && DocumentsContract.IsDocumentUri(ctx, uri))
             {
                 // ExternalStorageProvider

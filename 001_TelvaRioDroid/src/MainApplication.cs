@@ -25,9 +25,7 @@ namespace TelvaRio.Droid
         {
             base.OnCreate();
 
-            AppDomain cd = AppDomain.CurrentDomain;
-
-            cd.UnhandledException += CurrentDomainOnUnhandledException;
+            AppDomain.CurrentDomain.UnhandledException += CurrentDomainOnUnhandledException;
         }
 
         void CurrentDomainOnUnhandledException(object sender, UnhandledExceptionEventArgs unhandledExceptionEventArgs)

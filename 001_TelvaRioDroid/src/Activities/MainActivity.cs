@@ -494,8 +494,7 @@ namespace TelvaRio.Droid.Activities
 			{
 				this.IfFragAdded<WebContentFragment>(x =>
 				{
-					var t = "javascript:(function(){" + content + "})()";
-					x.LoadJavascript(t);
+					x.LoadJavascript("javascript:(function(){" + content + "})()");
 				});
 			}
 		}

@@ -116,7 +116,7 @@ namespace TelvaRio.Droid.BLL
             ApplicationVersion = useragent.ApplicationVersion;
             // RegisterDefaultNetworkCallback needs API 24, so older devices get no network change
             // callbacks.
-            if ((int)Build.VERSION.SdkInt >= 24)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
             {
                 Utility.AppConnectivityManager.RegisterDefaultNetworkCallback(new MyNetworkCallback());
             }
@@ -141,7 +141,7 @@ namespace TelvaRio.Droid.BLL
             {
                 // From API 21 CookieManager handles persistence itself; older devices need
                 // CookieSyncManager around the changes.
-                if ((int)Build.VERSION.SdkInt >= 21)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
                 {
                     CookieManager.RemoveAllCookies(null);
                     CookieManager.Flush();
@@ -435,7 +435,7 @@ namespace TelvaRio.Droid.BLL
         /// </summary>
         private void SyncProfileTask(bool reactView)
         {
-            new Thread(new ThreadStart(async () =>
+            new Thread(async () =>
             {
                 try
                 {
@@ -463,7 +463,7 @@ namespace TelvaRio.Droid.BLL
                         SyncProfileTask(reactView);
                     }
                 }
-            })).Start();
+            }).Start();
         }
 
         private bool AddLoadingThread(OverlayType key)
@@ -692,8 +692,7 @@ namespace TelvaRio.Droid.BLL
             {
                 if (ex is ExpectedExcetpion)
                 {
-                    var exError = (ExpectedExcetpion)ex;
-                    ShowFileUploadError(exError);
+                    ShowFileUploadError((ExpectedExcetpion)ex);
                 }
                 else
                 {
@@ -899,7 +898,7 @@ namespace TelvaRio.Droid.BLL
         {
             // Runs on a new thread; failures retry every 500 ms up to MAXRETRY, then offer Retry,
             // which starts over with a fresh budget, or Config.
-            new Thread(new ThreadStart(() =>
+            new Thread(() =>
             {
                 ValidateDomain(DomainName, DomainPort, () =>
                 {
@@ -937,7 +936,7 @@ namespace TelvaRio.Droid.BLL
                 {
                     AssignTask(IsAuthenticated ? UiEvent.CacheAuthenticated : UiEvent.NeedLogin);
                 });
-            })).Start();
+            }).Start();
         }
         #endregion
 

@@ -202,11 +202,11 @@ namespace TelvaRio.Droid.Fragements
             _mWebView.Settings.SetPluginState(WebSettings.PluginState.OnDemand);
             // Software layer on API 11 and up; text zoom is fixed at 100 on API 14 and up so the
             // page ignores the system font scale.
-            if ((int)Build.VERSION.SdkInt >= 11)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Honeycomb)
             {
                 _mWebView.SetLayerType(LayerType.Software, null);
             }
-            if ((int)Build.VERSION.SdkInt >= 14)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.IceCreamSandwich)
             {
                 _mWebView.Settings.TextZoom = 100;
             }
